@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Common
+{
+    [System.Serializable]
+    public struct PointSetup
+    {
+        public PointType pointType;
+        public GameObject prefab;
+    }
+}

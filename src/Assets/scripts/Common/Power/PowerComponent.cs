@@ -1,0 +1,41 @@
+using UnityEngine;
+namespace Common
+{
+	public abstract class PowerComponent : PooledBase
+	{
+		IPower _power;
+
+		public IPower power
+		{
+			get { return _power; }
+		}
+
+		public PowerType type
+		{
+			get { return _power.type; }
+		}
+
+		public void Initialize(IPower power)
+		{
+			_power = power;
+		}
+
+		public void SetLifeLeft(float lifeLeft)
+		{
+			var startTime = Time.timeSinceLevelLoad - (_power.duration - lifeLeft);
+			_power.startTime = startTime;
+		}
+
+		public void OnPickUp(IPlayer player)
+		{
+			_power.OnPickUp();
+			player.powers.AddPower(_power);
+			PowerManager.instance.Return(this);
+		}
+
+		public override void PoolReset()
+		{
+            _power = null;
+		}
+	}
+}

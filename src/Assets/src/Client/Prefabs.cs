@@ -1,0 +1,17 @@
+namespace Client
+{
+    public enum MobileInputType
+    {
+        DirectionPointer,
+        Touch
+    }
+
+    public enum PrefabType
+    {
+        LocalPlayer,
+        RemotePlayer,
+        BasicPoint,
+        DeathPoint,
+        PlayerCamera
+    }
+}

@@ -1,0 +1,7 @@
+namespace Client
+{
+    public interface IOptionsUpdateListener
+    {
+        void OnOptionsUpdate();
+    }
+}

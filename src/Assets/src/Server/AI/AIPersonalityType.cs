@@ -1,0 +1,9 @@
+namespace Server.AI
+{
+	public enum AIPersonalityType
+	{
+		Offensive,
+		Defensive,
+		Random
+	}
+}

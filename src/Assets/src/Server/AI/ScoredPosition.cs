@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Server.AI
+{
+	public struct ScoredPosition
+	{
+		public Vector2 position;
+		public int score;
+	}
+}

@@ -1,0 +1,9 @@
+namespace Common
+{
+    public sealed class PlayerDisconnectMessage : DataMessage
+    {
+        public PlayerDisconnectMessage()
+            : base( MessageType.PlayerDisconnect )
+        { }
+    }
+}

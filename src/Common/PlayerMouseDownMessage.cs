@@ -1,0 +1,9 @@
+namespace Common
+{
+    public sealed class PlayerMouseDownMessage : DataMessage
+    {
+        public PlayerMouseDownMessage()
+            : base( MessageType.PlayerMouseDown )
+        { }
+    }
+}

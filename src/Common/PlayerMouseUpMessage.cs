@@ -1,0 +1,9 @@
+namespace Common
+{
+    public sealed class PlayerMouseUpMessage : DataMessage
+    {
+        public PlayerMouseUpMessage()
+            : base( MessageType.PlayerMouseUp )
+        { }
+    }
+}

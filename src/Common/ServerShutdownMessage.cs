@@ -1,0 +1,9 @@
+namespace Common
+{
+    public sealed class ServerShutdownMessage : DataMessage
+    {
+        public ServerShutdownMessage()
+            : base( MessageType.ServerShutdown )
+        { }
+    }
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using Common;
+using MEC;
+using UnityEngine;
+
+namespace Server
+{
+    /// <inheritdoc />
+    /// <seealso cref="T:Server.PlayerControllerBase" />
+    /// <seealso cref="T:Common.ITickListener" />
+    public sealed class BotPlayerController : PlayerControllerBase, ITickListener
+    {
+        [SerializeField, Range(1, 100)]
+        private float _maxInputFrequency = 12;
+
+        [SerializeField, Range(0, 100)]
+        private float _minInputFrequency = 1f;
+        
+        [SerializeField, Range(1, 10)]
+        private float _delayedBotDisconnect = 5;
+
+        [SerializeField]
+        private float _rotationSpeed = 5f;
+        
+        private float _lastInput;
+        
+        private float _rotation;
+
+        /// <inheritdoc />
+        /// <summary>
+        ///     Tick this instance.
+        /// </summary>
+        public override void Tick()
+        {
+            base.Tick();
+
+            if (_player.isDead)
+            {
+                return;
+            }
+
+            _player.rotation = (byte) Mathf.Lerp(_player.rotation, _rotation, Time.deltaTime * _rotationSpeed);
+
+            float now = Time.timeSinceLevelLoad;
+            if (now < _lastInput)
+            {
+                return;
+            }
+
+            _lastInput = now + Random.Range(_minInputFrequency, _maxInputFrequency);
+
+            _rotation = Mathf.Min(255f, Random.Range(0f, 360f));
+        }
+
+        protected override void OnDeath()
+        {
+            Timing.RunCoroutine(DelayedDisconnect());
+        }
+
+        private IEnumerator<float> DelayedDisconnect()
+        {
+            yield return Timing.WaitForSeconds(_delayedBotDisconnect);
+            
+            _server.HandlePlayerBotDisconnect(_player);
+
+            BotPlayerManager.instance.ReturnBot(_player);
+        }
+    }
+}

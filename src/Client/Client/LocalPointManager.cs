@@ -30,6 +30,12 @@ namespace Client {
 			}
 		}
 
+		public override void SpawnTrailPoints(Vector2 position, Vector2 forward, int points) {
+		}
+
+		public override void SpawnDeathPoints(Vector2 position, int points) {
+		}
+
 		public override void Return(Common.IPoint point) {
 			Return(point, point.position);
 		}

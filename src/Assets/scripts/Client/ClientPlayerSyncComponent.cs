@@ -121,5 +121,19 @@ namespace Client
 		public override void SetDashMode(DashMode mode)
 		{
 		}
+
+		public override void HandleCollision(Server.CollisionData _collision)
+		{
+		}
+
+		public override bool MouseDown()
+		{
+			return false;
+		}
+
+		public override bool MouseUp()
+		{
+			return false;
+		}
 	}
 }

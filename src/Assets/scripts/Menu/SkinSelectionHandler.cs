@@ -57,9 +57,9 @@ namespace Client.Menu
         {
             if(lhs == rhs) return 0;
 
-            if(lhs == Common.SkinType.NONE) return -1;
+            if(lhs == Common.SkinType.Default) return -1;
 
-            if(rhs == Common.SkinType.NONE) return 1;
+            if(rhs == Common.SkinType.Default) return 1;
 
             return lhs.ToString().CompareTo(rhs.ToString());
         }

@@ -147,6 +147,10 @@ namespace Server
             ReturnToPool(point);
         }
 
+        public override void Return(IPoint point, Vector2 position) => Return(point);
+
+        public override bool GetPointAtExact(Vector2 pos) => _points.Exists(p => p.position.Equals(pos));
+
         private ushort GetPointsCount(int pointsPool)
         {
             int ppoint = 1;

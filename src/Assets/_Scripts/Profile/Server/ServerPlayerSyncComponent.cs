@@ -191,11 +191,15 @@ namespace Server
         /// <inheritdoc />
         public override void SetDashMode(DashMode mode)
         {
-            if (mode == DashMode.DefaultDash)
+            if (mode == DashMode.Default)
                 _dashMethod = DefaultDash;
             else
                 _dashMethod = SpringDash;
         }
+
+        public override PlayerUpdateData last => default(PlayerUpdateData);
+
+        public override void HandlePositionUpdate(PlayerUpdateData data) { }
 
         /// <summary>
         /// Applies the speed, dashing and bounce forces to the player's rigidbody.

@@ -99,13 +99,13 @@ namespace Server
         {
             ConnectionInfo connection = ConnectionHandler.GetConnectionInfo(disconnecterPlayerId);
 
-            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecterPlayerId, 1, MessageType.PlayerDisconnected, false,
+            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecterPlayerId, 1, MessageType.PlayerDisconnectPack, false,
                 connection);
         }
 
         public static void AddBotDisconnect(IPlayer disconnecter)
         {
-            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecter.playerId, 1, MessageType.PlayerDisconnected, false);
+            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecter.playerId, 1, MessageType.PlayerDisconnectPack, false);
         }
 
         public static void AddToAllPowerUpdate(PowerComponent power)

@@ -65,7 +65,7 @@ namespace Common
                 highscoreUpdate.playerName = _highestScorer.playerName;
                 highscoreUpdate.playerPoints = _highestScorer.playerPoints;
 
-                MessageHandler.AddToAllMessage(highscoreUpdate, reliable: true);
+                MessageHandler.AddToAllMessage(highscoreUpdate, false);
             }
 
             int maxPossibleScores = Mathf.Min(alivePlayers.Count, _maxPlayers);
@@ -80,7 +80,7 @@ namespace Common
             scoreboardUpdate.items = items;
             scoreboardUpdate.playerCount = (byte)maxPossibleScores;
 
-            MessageHandler.AddToPlayersMessage(scoreboardUpdate, reliable: true);
+            MessageHandler.AddToPlayersMessage(scoreboardUpdate, false);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Server
             MinimapUpdateMessage minimapMessage = MessagePool.Get<MinimapUpdateMessage>();
             _cells.CopyTo(minimapMessage.cells, 0);
 
-            MessageHandler.AddToPlayersMessage(minimapMessage, reliable: true);
+            MessageHandler.AddToPlayersMessage(minimapMessage, false);
         }
 
         private int GetIndex(Vector2 position)

@@ -160,7 +160,7 @@ namespace Server
             message.position = position;
             message.killCount = _player.killCount;
             message.eatenType = eatenType;
-            MessageHandler.AddToAllMessage(message);
+            MessageHandler.AddToAllMessage(message, false);
 
             OnDeath();
         }

@@ -108,7 +108,7 @@ namespace Client
 
 					Color playerColor;
 
-					if (player.skinType == PlayerSkinType.None)
+					if (player.skinType == SkinType.Default)
 					{
 						playerColor = player.playerColor;
 						uiItem.speedField.color = uiItem.nameField.color = playerColor;

@@ -157,7 +157,13 @@ namespace Host
                 }, typeof(PowersUIController));
                 Kit.Make("XPBar", ui.transform, null, typeof(XPBarUI));
                 Kit.Make("Stats", ui.transform, null, typeof(StatsTextUIController));
-                Kit.Make("Feedback", ui.transform, null, typeof(GameFeedbackUI));
+                Kit.Make("Feedback", ui.transform, go =>
+                {
+                    var feedback = go.GetComponent<GameFeedbackUI>();
+                    foreach (var (field, text) in new[] { ("_levelUpText", "Level up!"), ("_levelDownText", "Level down"), ("_scoreboardChangeLabel", "Scoreboard place"),
+                        ("_highestScorerText", "You are the highest scorer!"), ("_powerEatenLabel", "Power"), ("_killText", "Kill!"), ("_dashInstructionText", "Hold the dash button to dash") })
+                        feedback.Get<TextMeshProUGUI>(field).text = text;
+                }, typeof(GameFeedbackUI));
                 Kit.Make("EndGame", ui.transform, go =>
                 {
                     var panel = go.Child("Panel").transform;
@@ -165,7 +171,10 @@ namespace Host
                     foreach (var field in new[] { "_pointsText", "_timeText", "_eatenCauseText", "_killCount", "_button" })
                         endGame.Get<Component>(field).Under(panel);
                     endGame.Get<Button>("_button").onClick.AddListener(endGame.OnMenuButton);
-                    endGame.Set("_socialMediaParent", go.Child("SocialMedia"));
+                    var social = go.Child("SocialMedia");
+                    endGame.Set("_socialMediaParent", social);
+                    foreach (var field in new[] { "_facebookButton", "_twitterButton", "_googleButton", "_vkButton" })
+                        endGame.Get<Component>(field).Under(social.transform);
                 });
                 Kit.Make("ServerShutdown", ui.transform, go =>
                 {

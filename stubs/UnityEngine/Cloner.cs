@@ -47,7 +47,7 @@ namespace UnityEngine
 
 	internal static class Cloner
 	{
-		internal static T Clone<T>(T original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? at) where T : Object
+		internal static T Clone<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
 			var source = original as GameObject ?? ((Component)(Object)original).gameObject;
 			var map = new Dictionary<Object, Object>();
@@ -57,19 +57,11 @@ namespace UnityEngine
 				if (pair.Key is Component c)
 					Copy(c, (Component)pair.Value, map);
 			var t = root.transform;
-			if (parent == null || worldPositionStays)
-			{
-				t.localPosition = source.transform.position;
-				t.localRotation = source.transform.rotation;
-			}
-			if (at.HasValue)
-			{
-				t.localPosition = at.Value.Item1;
-				t.localRotation = at.Value.Item2;
-			}
 			root._scene = SceneManagement.SceneManager.sceneForNewObjects;
 			if (parent != null)
-				t.SetParent(parent, at.HasValue || worldPositionStays);
+				t.SetParent(parent, false);
+			t.position = position;
+			t.rotation = rotation;
 			Register(root);
 			if (source._activeSelf)
 				root.SetActive(true);

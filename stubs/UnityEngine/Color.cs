@@ -17,9 +17,7 @@ namespace UnityEngine
 		public static Color blue => new Color(0, 0, 1);
 		public static Color cyan => new Color(0, 1, 1);
 		public static Color magenta => new Color(1, 0, 1);
-		public static Color yellow => new Color(1, 0.921568632f, 0.0156862754f);
 		public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-		public static Color clear => new Color(0, 0, 0, 0);
 
 		public static Color Lerp(Color x, Color y, float t)
 		{
@@ -62,12 +60,11 @@ namespace UnityEngine
 		[SerializeField] GradientAlphaKey[] _alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
 
 		public GradientColorKey[] colorKeys { get => (GradientColorKey[])_colorKeys.Clone(); set => _colorKeys = (GradientColorKey[])value.Clone(); }
-		public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])_alphaKeys.Clone(); set => _alphaKeys = (GradientAlphaKey[])value.Clone(); }
 
 		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
 		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
+			_colorKeys = (GradientColorKey[])colorKeys.Clone();
+			_alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
 		}
 
 		public Color Evaluate(float time)

@@ -62,13 +62,12 @@ namespace UnityEngine
 		{
 			World.inFrame = true;
 			Time.frameCount++;
-			Time.unscaledDeltaTime = dt;
-			Time._delta = Math.Min(dt, Time.maximumDeltaTime);
+			Time._delta = Math.Min(dt, 0.3333333f);
 			Time._time += Time._delta;
 			SceneManagement.SceneManager.BuildPending();
 			frameStarted?.Invoke();
 			World.RunStarts();
-			while (Time._fixedTime + Time.fixedDeltaTime <= Time._time + 1e-5f)
+			while (Time._fixedTime + Time.fixedDeltaTime <= Time._time + 1e-6)
 			{
 				Time._fixedTime += Time.fixedDeltaTime;
 				Time._inFixed = true;
@@ -104,24 +103,25 @@ namespace UnityEngine
 
 	public static class Time
 	{
-		internal static float _time, _fixedTime, _delta, _levelLoad;
+		// Kept in double, as Unity does inside, so a server running for days keeps its frame times.
+		internal static double _time, _fixedTime;
+		internal static float _delta;
+		internal static int frameCount;
 		internal static bool _inFixed;
 		static readonly Stopwatch _real = Stopwatch.StartNew();
 
-		public static int frameCount { get; internal set; }
-		public static float time => _inFixed ? _fixedTime : _time;
-		public static float timeSinceLevelLoad => time - _levelLoad;
+		public static float time => (float)(_inFixed ? _fixedTime : _time);
+		// Scenes are only loaded additively here, so the level is the one loaded at the start of the clock.
+		public static float timeSinceLevelLoad => time;
 		public static float deltaTime => _inFixed ? fixedDeltaTime : _delta;
-		public static float unscaledDeltaTime { get; internal set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
+		public static float fixedDeltaTime => 0.02f;
 		public static float realtimeSinceStartup => (float)_real.Elapsed.TotalSeconds;
 
 		internal static void Clear()
 		{
-			_time = _fixedTime = _delta = _levelLoad = 0;
+			_time = _fixedTime = 0;
+			_delta = 0;
 			frameCount = 0;
-			unscaledDeltaTime = 0;
 		}
 	}
 
@@ -130,7 +130,6 @@ namespace UnityEngine
 		internal static volatile bool _quitting;
 
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool isPlaying => true;
 
 		public static void Quit() => _quitting = true;
 

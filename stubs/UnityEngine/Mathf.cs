@@ -5,17 +5,13 @@ namespace UnityEngine
 {
 	public static class Mathf
 	{
-		public const float PI = MathF.PI;
 		public const float Deg2Rad = MathF.PI / 180f;
 		public const float Rad2Deg = 180f / MathF.PI;
-		public const float Infinity = float.PositiveInfinity;
 		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) => MathF.Sin(f);
 		public static float Cos(float f) => MathF.Cos(f);
-		public static float Atan(float f) => MathF.Atan(f);
 		public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-		public static float Sqrt(float f) => MathF.Sqrt(f);
 		public static float Abs(float f) => MathF.Abs(f);
 		public static int Abs(int i) => Math.Abs(i);
 		public static float Sign(float f) => f >= 0 ? 1 : -1;
@@ -23,9 +19,7 @@ namespace UnityEngine
 		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static int Max(int a, int b) => a > b ? a : b;
-		public static float Pow(float f, float p) => MathF.Pow(f, p);
 		public static float Floor(float f) => MathF.Floor(f);
-		public static float Ceil(float f) => MathF.Ceiling(f);
 		public static float Round(float f) => MathF.Round(f);
 		public static int FloorToInt(float f) => (int)MathF.Floor(f);
 		public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
@@ -35,7 +29,6 @@ namespace UnityEngine
 		public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
 		public static float Clamp01(float v) => v < 0 ? 0 : v > 1 ? 1 : v;
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-		public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0;
 
 		public static bool Approximately(float a, float b) =>
 			MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8);
@@ -91,9 +84,7 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static System.Random _rng = new System.Random();
-
-		public static void InitState(int seed) => _rng = new System.Random(seed);
+		static readonly System.Random _rng = new System.Random();
 
 		public static float value => (float)_rng.NextDouble();
 		public static float Range(float min, float max) => min + (max - min) * (float)_rng.NextDouble();

@@ -11,7 +11,6 @@ namespace UnityEngine
 
 		// Standard output belongs to the device console's screen; the log goes to standard error.
 		public static void Log(object message) => Console.Error.WriteLine(message);
-		public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
 
 		public static void LogError(object message)
 		{
@@ -76,11 +75,7 @@ namespace UnityEngine
 		public TooltipAttribute(string tooltip) { }
 	}
 
-	public sealed class SpaceAttribute : PropertyAttribute
-	{
-		public SpaceAttribute() { }
-		public SpaceAttribute(float height) { }
-	}
+	public sealed class SpaceAttribute : PropertyAttribute { }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute

@@ -38,14 +38,8 @@ namespace UnityEngine
 		public static bool operator !=(Object x, Object y) => !(x == y);
 		public static implicit operator bool(Object o) => !IsNull(o);
 
-		public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, false, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent, false, null);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-			Cloner.Clone(original, parent, worldPositionStays, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-			Cloner.Clone(original, null, false, (position, rotation));
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-			Cloner.Clone(original, parent, false, (position, rotation));
+			Cloner.Clone(original, position, rotation, parent);
 
 		public static void Destroy(Object obj) => World.Destroy(obj);
 
@@ -67,12 +61,6 @@ namespace UnityEngine
 				}
 			return list.ToArray();
 		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			var all = FindObjectsOfType<T>();
-			return all.Length > 0 ? all[0] : null;
-		}
 	}
 
 	public sealed class GameObject : Object
@@ -83,8 +71,6 @@ namespace UnityEngine
 
 		public string tag = "Untagged";
 		public int layer;
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name, params Type[] components)
 		{
@@ -99,8 +85,6 @@ namespace UnityEngine
 		internal GameObject(string name, bool _) { _name = name; }
 
 		public Transform transform => (Transform)_components[0];
-		public GameObject gameObject => this;
-		public SceneManagement.Scene scene => new SceneManagement.Scene(transform.root.gameObject._scene);
 		public bool activeSelf => _activeSelf;
 
 		public bool activeInHierarchy
@@ -162,14 +146,6 @@ namespace UnityEngine
 			return default;
 		}
 
-		public Component GetComponent(Type type)
-		{
-			foreach (var c in _components)
-				if (type.IsInstanceOfType(c))
-					return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			var list = new List<T>();
@@ -225,7 +201,6 @@ namespace UnityEngine
 
 		public bool CompareTag(string t) => _go.tag == t;
 		public T GetComponent<T>() => _go.GetComponent<T>();
-		public Component GetComponent(Type type) => _go.GetComponent(type);
 		public T[] GetComponents<T>() => _go.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
@@ -271,19 +246,6 @@ namespace UnityEngine
 			World.coroutines.Add(co);
 			co.Advance();
 			return co;
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null)
-				routine.Stop();
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (var co in World.coroutines)
-				if (co.owner == this)
-					co.Stop();
 		}
 	}
 }

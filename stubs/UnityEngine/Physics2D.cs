@@ -5,20 +5,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-
 	public sealed class Rigidbody2D : Component
 	{
-		public Vector2 velocity;
-		public float angularVelocity;
-		public RigidbodyType2D bodyType;
-		public bool simulated = true;
-
-		public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-
-		public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-
-		public void MovePosition(Vector2 p) => position = p;
+		// Not serialized, as in Unity: a copy starts at rest.
+		public Vector2 velocity { get; set; }
 
 		internal override void Added() => Physics2D._bodies.Add(this);
 		internal override void Removed() => Physics2D._bodies.Remove(this);
@@ -26,14 +16,12 @@ namespace UnityEngine
 
 	public class Collider2D : Behaviour
 	{
-		public bool isTrigger;
-		public Vector2 offset;
 		internal bool _on;
 		internal Vector2 _center;
 		internal float _radius;
 		internal Rigidbody2D _body;
 
-		public Rigidbody2D attachedRigidbody
+		internal Rigidbody2D attachedRigidbody
 		{
 			get
 			{
@@ -53,7 +41,7 @@ namespace UnityEngine
 				return Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
 			}
 		}
-		internal Vector2 Center => transform.TransformPoint(offset);
+		internal Vector2 Center => transform.position;
 		internal bool Active => _enabled && _go.activeInHierarchy;
 
 		internal override void Added() => Physics2D._colliders.Add(this);
@@ -68,8 +56,6 @@ namespace UnityEngine
 
 	public static class Physics2D
 	{
-		public const int DefaultRaycastLayers = -5;
-
 		internal static readonly List<Rigidbody2D> _bodies = new List<Rigidbody2D>();
 		internal static readonly List<Collider2D> _colliders = new List<Collider2D>();
 		static readonly HashSet<(Collider2D, Collider2D)> _contacts = new HashSet<(Collider2D, Collider2D)>();
@@ -84,13 +70,8 @@ namespace UnityEngine
 		internal static void Simulate(float dt)
 		{
 			foreach (var b in _bodies.ToArray())
-				if (b.simulated && b.bodyType != RigidbodyType2D.Static && b._go.activeInHierarchy && !b._destroyed)
-				{
-					if (b.velocity != Vector2.zero)
-						b.position += b.velocity * dt;
-					if (b.angularVelocity != 0)
-						b.transform.rotation = Quaternion.AngleAxis(b.angularVelocity * dt, Vector3.forward) * b.transform.rotation;
-				}
+				if (b.velocity != Vector2.zero && b._go.activeInHierarchy)
+					b.transform.position += (Vector3)(b.velocity * dt);
 
 			var all = new List<Collider2D>();
 			foreach (var c in _colliders)
@@ -103,7 +84,7 @@ namespace UnityEngine
 				}
 			_contacts.RemoveWhere(p => p.Item1._destroyed || p.Item2._destroyed || !p.Item1._on || !p.Item2._on || !Touch(p.Item1, p.Item2));
 			foreach (var a in all)
-				if (a._body is Rigidbody2D ra && ra.simulated)
+				if (a._body is Rigidbody2D ra)
 					foreach (var b in all)
 					{
 						if (ra == b._body || !Touch(a, b) || !a.Active || !b.Active)
@@ -122,7 +103,7 @@ namespace UnityEngine
 					Messages.Send(m, Messages.Of(m).OnTriggerEnter2D, other);
 		}
 
-		public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers)
+		public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask)
 		{
 			int n = 0;
 			foreach (var c in _colliders)

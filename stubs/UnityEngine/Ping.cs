@@ -62,16 +62,12 @@ namespace UnityEngine
 		}
 
 		public static bool HasKey(string key) => Values.ContainsKey(key);
-		public static void DeleteKey(string key) => Values.Remove(key);
 
 		public static void SetInt(string key, int value) => Values[key] = value.ToString(CultureInfo.InvariantCulture);
-		public static void SetFloat(string key, float value) => Values[key] = value.ToString("R", CultureInfo.InvariantCulture);
 		public static void SetString(string key, string value) => Values[key] = value;
 
 		public static int GetInt(string key, int defaultValue = 0) =>
 			Values.TryGetValue(key, out var v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0) =>
-			Values.TryGetValue(key, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
 
 		public static void Save()

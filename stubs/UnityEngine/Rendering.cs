@@ -21,18 +21,11 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		[SerializeField] internal Shader _shader;
-		[SerializeField] internal Color _color = Color.white;
 		readonly Dictionary<int, Vector2> _offsets = new Dictionary<int, Vector2>();
 
-		public Material(Shader shader) { _shader = shader; }
-		public Material(Material source) : this(source._shader) { _color = source._color; _name = source._name; }
-
-		public Shader shader => _shader;
-		public Color color { get => _color; set => _color = value; }
+		public Material(Shader shader) { }
 
 		public void SetTextureOffset(int nameID, Vector2 value) => _offsets[nameID] = value;
-		public Vector2 GetTextureOffset(int nameID) => _offsets.TryGetValue(nameID, out var v) ? v : Vector2.zero;
 	}
 
 	public sealed class Sprite : Object { }
@@ -42,8 +35,8 @@ namespace UnityEngine
 		public FilterMode filterMode { get; set; }
 	}
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureFormat { ARGB32 = 5, RGBA32 = 4 }
+	public enum FilterMode { Point }
+	public enum TextureFormat { ARGB32 = 5 }
 
 	public sealed class Texture2D : Texture
 	{
@@ -61,16 +54,13 @@ namespace UnityEngine
 
 		public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
 		public Color GetPixel(int x, int y) => _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
-		public void Apply(bool updateMipmaps = true) { }
+		public void Apply(bool updateMipmaps) { }
 	}
 
 	public class Renderer : Component
 	{
-		[SerializeField] bool _enabled = true;
 		[SerializeField] Material _material;
 		public int sortingOrder;
-
-		public bool enabled { get => _enabled; set => _enabled = value; }
 
 		public Material material
 		{
@@ -90,20 +80,14 @@ namespace UnityEngine
 	public sealed class ParticleSystem : Component
 	{
 		[SerializeField] float _duration = 5;
-		[SerializeField] bool _loop = true;
 		[SerializeField] Color _startColor = Color.white;
 		[SerializeField] bool _colorOverLifetimeEnabled;
 		[SerializeField] Gradient _colorOverLifetime = new Gradient();
 		bool _playing;
-		float _playedAt;
 
-		public bool isPlaying => _playing && (_loop || Time.time - _playedAt < _duration);
+		public bool isPlaying => _playing;
 
-		public void Play()
-		{
-			_playing = true;
-			_playedAt = Time.time;
-		}
+		public void Play() => _playing = true;
 
 		public void Stop() => _playing = false;
 
@@ -112,8 +96,8 @@ namespace UnityEngine
 
 		public struct MinMaxGradient
 		{
-			public Color color;
-			public Gradient gradient;
+			internal Color color;
+			internal Gradient gradient;
 
 			public static implicit operator MinMaxGradient(Color c) => new MinMaxGradient { color = c };
 			public static implicit operator MinMaxGradient(Gradient g) => new MinMaxGradient { gradient = g };
@@ -124,9 +108,8 @@ namespace UnityEngine
 			readonly ParticleSystem _s;
 			internal MainModule(ParticleSystem s) { _s = s; }
 
-			public float duration { get => _s._duration; set => _s._duration = value; }
-			public bool loop { get => _s._loop; set => _s._loop = value; }
-			public MinMaxGradient startColor { get => _s._startColor; set => _s._startColor = value.color; }
+			public float duration => _s._duration;
+			public MinMaxGradient startColor { set => _s._startColor = value.color; }
 		}
 
 		public struct ColorOverLifetimeModule
@@ -134,17 +117,16 @@ namespace UnityEngine
 			readonly ParticleSystem _s;
 			internal ColorOverLifetimeModule(ParticleSystem s) { _s = s; }
 
-			public bool enabled { get => _s._colorOverLifetimeEnabled; set => _s._colorOverLifetimeEnabled = value; }
-			public MinMaxGradient color { get => _s._colorOverLifetime; set => _s._colorOverLifetime = value.gradient; }
+			public bool enabled { set => _s._colorOverLifetimeEnabled = value; }
+			public MinMaxGradient color { set => _s._colorOverLifetime = value.gradient; }
 		}
 	}
 
 	public sealed class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5;
 
-		public float aspect => (float)Screen.width / Screen.height;
+		static float aspect => (float)Screen.width / Screen.height;
 
 		public static Camera main
 		{

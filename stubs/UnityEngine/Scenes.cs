@@ -1,12 +1,14 @@
 // Stand-in for Unity's UnityEngine.SceneManagement (no Unity here): scenes are built in code by builders the
-// host registers (SceneManager.RegisterScene); objects created while a builder runs belong to that scene.
+// host registers (SceneManager.RegisterScene); objects created while a builder runs belong to that scene,
+// and unloading it destroys them (DontDestroyOnLoad ones excepted).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	// Only additive loading is called (the host loads the first scene additively too).
+	public enum LoadSceneMode { Additive = 1 }
 
 	internal sealed class SceneData
 	{
@@ -30,10 +32,11 @@ namespace UnityEngine.SceneManagement
 		static readonly List<SceneData> _scenes = new List<SceneData>();
 		static readonly List<(SceneData, AsyncOperation)> _pending = new List<(SceneData, AsyncOperation)>();
 		static SceneData _active, _building;
-		internal static SceneData dontDestroyScene = new SceneData { name = "DontDestroyOnLoad", loaded = true };
+		internal static readonly SceneData dontDestroyScene = new SceneData { name = "DontDestroyOnLoad", loaded = true };
 
 		static SceneManager() => Clear();
 
+		// Objects made outside a builder go to the active scene: the untitled one the program starts with.
 		internal static SceneData sceneForNewObjects => _building ?? _active;
 
 		public static void RegisterScene(string name, Action build) => _builders[name] = build;
@@ -49,9 +52,6 @@ namespace UnityEngine.SceneManagement
 			}
 			var op = new AsyncOperation();
 			_pending.Add((new SceneData { name = sceneName }, op));
-			if (mode == LoadSceneMode.Single)
-				foreach (var s in _scenes.ToArray())
-					UnloadSceneAsync(new Scene(s));
 			return op;
 		}
 
@@ -62,8 +62,6 @@ namespace UnityEngine.SceneManagement
 			foreach (var go in World.objects.ToArray())
 				if (go.transform._parent == null && go._scene == scene.data)
 					Object.Destroy(go);
-			if (_active == scene.data)
-				_active = _scenes.Count > 0 ? _scenes[0] : new SceneData { loaded = true };
 			var op = new AsyncOperation();
 			_pending.Add((null, op));
 			return op;

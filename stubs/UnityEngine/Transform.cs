@@ -45,9 +45,7 @@ namespace UnityEngine
 
 		public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 up => rotation * Vector3.up;
-		public Vector3 right => rotation * Vector3.right;
 		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -80,16 +78,7 @@ namespace UnityEngine
 			}
 		}
 
-		public int childCount => _children.Count;
 		public Transform GetChild(int index) => _children[index];
-
-		public Transform Find(string n)
-		{
-			foreach (var c in _children)
-				if (c._go._name == n)
-					return c;
-			return null;
-		}
 
 		public void SetParent(Transform p, bool worldPositionStays = true)
 		{
@@ -125,12 +114,6 @@ namespace UnityEngine
 		[SerializeField] Rect _rect = new Rect(-50, -50, 100, 100);
 
 		public Rect rect => _rect;
-
-		public Vector2 sizeDelta
-		{
-			get => _rect.size;
-			set => _rect = new Rect(-value.x / 2, -value.y / 2, value.x, value.y);
-		}
 
 		internal override void CopyFrom(Transform t)
 		{

@@ -12,10 +12,6 @@ namespace UnityEngine
 
 		public static Vector2 zero => new Vector2(0, 0);
 		public static Vector2 one => new Vector2(1, 1);
-		public static Vector2 up => new Vector2(0, 1);
-		public static Vector2 down => new Vector2(0, -1);
-		public static Vector2 right => new Vector2(1, 0);
-		public static Vector2 left => new Vector2(-1, 0);
 
 		public float sqrMagnitude => x * x + y * y;
 		public float magnitude => MathF.Sqrt(x * x + y * y);
@@ -28,18 +24,12 @@ namespace UnityEngine
 			}
 		}
 
-		public void Normalize() { this = normalized; }
-
 		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		public static float Angle(Vector2 from, Vector2 to)
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
 		{
-			float d = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			return d < 1e-15f ? 0 : MathF.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
+			t = Mathf.Clamp01(t);
+			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
 		}
-		public static float SignedAngle(Vector2 from, Vector2 to) => Angle(from, to) * MathF.Sign(from.x * to.y - from.y * to.x);
 
 		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
 		{
@@ -82,7 +72,6 @@ namespace UnityEngine
 		public static Vector3 zero => new Vector3(0, 0, 0);
 		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 up => new Vector3(0, 1, 0);
-		public static Vector3 right => new Vector3(1, 0, 0);
 		public static Vector3 forward => new Vector3(0, 0, 1);
 
 		public float sqrMagnitude => x * x + y * y + z * z;
@@ -96,9 +85,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 		public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
 		{
@@ -137,26 +124,8 @@ namespace UnityEngine
 			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));
 		}
 
-		// Unity's order: z, then x, then y.
-		public static Quaternion Euler(float x, float y, float z) =>
-			AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-		public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				float sinX = 2 * (w * x - y * z);
-				float ex = MathF.Abs(sinX) >= 1 ? MathF.CopySign(MathF.PI / 2, sinX) : MathF.Asin(sinX);
-				float ey = MathF.Atan2(2 * (w * y + x * z), 1 - 2 * (x * x + y * y));
-				float ez = MathF.Atan2(2 * (w * z + x * y), 1 - 2 * (x * x + z * z));
-				return new Vector3(Mathf.Repeat(ex * Mathf.Rad2Deg, 360), Mathf.Repeat(ey * Mathf.Rad2Deg, 360), Mathf.Repeat(ez * Mathf.Rad2Deg, 360));
-			}
-			set { this = Euler(value); }
-		}
-
 		public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
-		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+		static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
 		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
 		{
@@ -218,7 +187,6 @@ namespace UnityEngine
 
 		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
 		public bool Contains(Vector3 p) => Contains((Vector2)p);
-		public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
 
 		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
 		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);

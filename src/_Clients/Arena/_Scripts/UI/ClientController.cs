@@ -46,6 +46,12 @@ namespace Client
 			get { return _socketIds; }
 		}
 
+		// the game UI waits hidden until a game starts
+		private void Start()
+		{
+			UIMaster.ToggleGameUI(false);
+		}
+
 		protected override void InitSockets(HostTopology topology)
 		{
 			_socketIds = new[] { NetworkTransport.AddHost(topology, 0) };
@@ -58,9 +64,10 @@ namespace Client
 			Connect(onConnected, onStart);
 		}
 
+		// A new connection leaves any game still going (e.g. the menu was loaded over it after a long pause).
 		public void Connect(Action onConnected, Action onStart)
 		{
-			Disconnect(false);
+			Leave();
 
 			_onConnected = onConnected;
 			_onStart = onStart;
@@ -88,6 +95,12 @@ namespace Client
 
 		public void LeaveToMenu()
 		{
+			Leave();
+			Menu.MenuHelper.LoadMenu();
+		}
+
+		private void Leave()
+		{
 			if (connected)
 			{
 				Send(_disconnectMessage, ChannelType.Reliable);
@@ -102,7 +115,6 @@ namespace Client
 			MinimapUIController.instance.ResetMinimap();
 			EndGameUIController.instance.Hide();
 			UIMaster.ToggleGameUI(false);
-			Menu.MenuHelper.LoadMenu();
 		}
 
 		public void SendNameMessage()
@@ -126,6 +138,7 @@ namespace Client
 			}
 
 			connected = true;
+			ConnectMessageHandler.instance.ShowText(string.Empty);
 
 			_timestampMessage.clientTime = Time.timeSinceLevelLoad;
 			Send(_timestampMessage, ChannelType.Reliable);

@@ -328,8 +328,9 @@ namespace Common
 
         public bool RemovePlayer(IPlayer player)
         {
+            var removed = _players.Remove(player.playerId);
             _playerPool.Return(player);
-            return _players.Remove(player.playerId);
+            return removed;
         }
 
         public IPlayer GetPlayer(byte playerId)

@@ -19,9 +19,10 @@ namespace Host
         /// <summary>The obstacles, at the same places on the server and the client.</summary>
         public static readonly Vector2[] obstaclePositions = { new Vector2(15f, 0f), new Vector2(-25f, 10f), new Vector2(5f, -35f) };
 
-        public static void LoadServer()
+        /// <summary>The server scene; ServerController takes the port from the command line when it ends with one.</summary>
+        public static void LoadServer(int port = 8080)
         {
-            SceneManager.RegisterScene("Server", BuildServer);
+            SceneManager.RegisterScene("Server", () => BuildServer(port));
             SceneManager.LoadSceneAsync("Server", LoadSceneMode.Additive);
         }
 
@@ -59,7 +60,7 @@ namespace Host
             }).ToArray();
         }
 
-        private static void BuildServer()
+        private static void BuildServer(int port)
         {
             var player = ServerPlayer("ServerPlayer", typeof(ServerPlayerController));
             var bot = ServerPlayer("RandomBot", typeof(BotPlayerController));
@@ -68,7 +69,7 @@ namespace Host
             var points = PointPrefabs();
             var power = Kit.Prefab("Power", typeof(ServerPowerComponent), typeof(CircleCollider2D));
 
-            Kit.Make("ServerController", null, go => go.GetComponent<ServerController>().Set("_playerPrefab", player), typeof(ServerController));
+            Kit.Make("ServerController", null, go => go.GetComponent<ServerController>().Set("_playerPrefab", player).Set("_socketPort", port), typeof(ServerController));
             Kit.Make("StartPositionHelper", null, null, typeof(StartPositionHelper));
             Kit.Make("ScoreboardManager", null, null, typeof(ScoreboardManager));
             Kit.Make("MinimapManager", null, null, typeof(MinimapManager));

@@ -16,7 +16,7 @@ namespace Common
         public static readonly Vector2 mapTopLeft = new Vector2(-50f, 50f);
         public static readonly Rect mapBounds = new Rect(-50f, -50f, 100f, 100f);
 
-        // host:port pairs from the ARENA_SERVERS environment variable, e.g. "10.0.0.2:8080,10.0.0.3:8080".
+        // host:port pairs from the ARENA_SERVERS environment variable, e.g. "127.0.0.1:9000,localhost:9001".
         public static readonly ServerAddress[] serverOptions = ReadServerOptions(Environment.GetEnvironmentVariable("ARENA_SERVERS"));
 
         private static ServerAddress[] ReadServerOptions(string setting)

@@ -179,7 +179,7 @@ namespace Tests
         /// <summary>Connects and joins the game with a PlayerName message; returns the PlayerStart.</summary>
         public PlayerStartMessage Join(string name, SkinType skin = SkinType.Default, DashMode dashMode = DashMode.Default)
         {
-            Assert.True(GameTest.StepUntil(() => { Poll(); return connected; }), "connected");
+            Assert.True(GameTest.StepUntil(() => { Poll(); return connected; }, 5000), "connected");
             Send(new PlayerNameMessage { playerName = name, skinType = skin, dashMode = dashMode });
             Assert.True(GameTest.StepUntil(() => Has<PlayerStartMessage>()), "PlayerStart");
             return All<PlayerStartMessage>().Last();

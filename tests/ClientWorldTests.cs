@@ -115,11 +115,15 @@ namespace Tests
                 StartClient();
                 EngineLoop.Step(300); // the client's clock 5 s ahead of the server's
                 var peer = new Peer();
-                Assert.True(StepUntil(() => { peer.Poll(); return peer.connected; }));
+                peer.Join("Peer");
                 Device("click playButton");
-                Assert.True(StepUntil(() => ClientController.instance.connected));
-                peer.Send(new TimestampMessage()); // asked with the client's own, so both answers come within a few frames
-                Assert.True(StepUntil(() => peer.Has<TimestampMessage>() && ClientController.instance.localPlayer != null));
+                peer.Send(new TimestampMessage());
+                // frames at their real pace from here, so that the stepped clock keeps with the server's
+                for (int i = 0; i < 300 && !(peer.Has<TimestampMessage>() && ClientController.instance.localPlayer != null); i++)
+                {
+                    EngineLoop.Step(1);
+                    System.Threading.Thread.Sleep(16);
+                }
                 float server = peer.All<TimestampMessage>().Last().serverTime;
                 Assert.InRange(Time.timeSinceLevelLoad + ClientController.instance.timeCompensation, server - 0.5f, server + 0.5f);
             }

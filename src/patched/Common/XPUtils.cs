@@ -37,7 +37,7 @@ namespace Common
 
 		public static byte GetLevel(ushort points)
 		{
-			byte returnLevel = 0;
+			byte returnLevel = (byte)(_xpLookup.Length - 1);
 			int length = _xpLookup.Length;
 			for (byte i = 0; i < length; i++)
 			{

@@ -65,6 +65,7 @@ namespace Client
 			}
 
 			_scoreboardLeader = null;
+			_localPlayerIndex = -1;
 		}
 
 		public void HandleUpdate (ScoreboardUpdateMessage message)

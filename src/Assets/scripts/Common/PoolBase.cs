@@ -6,7 +6,9 @@ namespace Common
 	{
 		readonly GameObject _prefab;
 		readonly Transform _host;
-		readonly Stack<T> _inactive = new Stack<T>();
+		// First in, first out: an object returned is reused last, so a point eaten and one spawned at once are not the
+		// same object (ServerPlayerController tells the new points in a view from the old ones by reference).
+		readonly Queue<T> _inactive = new Queue<T>();
 		uint _lastId;
 
 		public PoolBase(GameObject prefab, GameObject host, int initialInstanceCount)
@@ -15,7 +17,7 @@ namespace Common
 			_host = host.transform;
 			for (var i = 0; i < initialInstanceCount; i++)
 			{
-				_inactive.Push(Create());
+				_inactive.Enqueue(Create());
 			}
 		}
 
@@ -36,7 +38,7 @@ namespace Common
 
 		public T Get(Vector2 position, Quaternion rotation)
 		{
-			var item = _inactive.Count > 0 ? _inactive.Pop() : Create();
+			var item = _inactive.Count > 0 ? _inactive.Dequeue() : Create();
 			item.id = ++_lastId;
 			item.position = position;
 			item.transform.rotation = rotation;
@@ -48,7 +50,7 @@ namespace Common
 		{
 			item.PoolReset();
 			item.active = false;
-			_inactive.Push(item);
+			_inactive.Enqueue(item);
 		}
 	}
 }

@@ -127,8 +127,9 @@ namespace Server
 
                 if (behind < _behindEatingAngle)
                 {
-                    _player.killCount++;
                     other.Eaten(otherPosition, EatenType.Player);
+                    if (other.isDead)
+                        _player.killCount++;
                     return;
                 }
             }

@@ -50,7 +50,7 @@ namespace Tests
             };
         }
 
-        /// <summary>Serializes as the server sends: the buffer's first GetTotalByteSize() bytes, which must be all it wrote.</summary>
+        // As the server sends: the buffer's first GetTotalByteSize() bytes, which must be all it wrote.
         static byte[] Wire(DataMessage message)
         {
             var buffer = message.Serialize();
@@ -67,17 +67,11 @@ namespace Tests
                 Assert.Equal(field.GetValue(expected), field.GetValue(actual));
         }
 
-        static DataMessage Read(DataMessage sent, byte[] wire)
-        {
-            var get = typeof(MessagePool).GetMethods().Single(m => m.Name == "Get" && m.IsGenericMethod && m.GetParameters().FirstOrDefault()?.ParameterType == typeof(byte[]));
-            return (DataMessage)get.MakeGenericMethod(sent.GetType()).Invoke(null, new object[] { wire });
-        }
-
         [Fact]
         public void EveryMessageComesBackEqual()
         {
             foreach (var message in Single().Concat(Packed()))
-                AssertSame(message, Read(message, Wire(message)));
+                AssertSame(message, MessagePool.Get(message.GetType(), NetDeserializerPool.Get(Wire(message)), 0));
         }
 
         [Fact]
@@ -92,7 +86,8 @@ namespace Tests
                 Assert.True(pack.AddData<PlayerDisconnectPackMessage, byte>(77, 1, MessageType.PlayerDisconnectPack));
 
                 var wire = Wire(pack);
-                var back = (ClientPackMessage)Read(pack, wire);
+                var back = pack is SequencedClientPackMessage ? MessagePool.Get<SequencedClientPackMessage>(wire) : MessagePool.Get<ClientPackMessage>(wire);
+                Assert.Equal(pack.type, back.type);
                 Assert.Equal(pack.messages.Count, back.messages.Count);
                 for (int i = 0; i < pack.messages.Count; i++)
                     AssertSame(pack.messages[i], back.messages[i]);
@@ -109,7 +104,7 @@ namespace Tests
                 added++;
             var wire = Wire(pack);
             Assert.InRange(wire.Length, 1300, 1400); // NetworkBase's packet size
-            var back = (PlayerUpdateMessage)MessagePool.Get<ClientPackMessage>(wire).messages.Single(m => m is PlayerUpdateMessage);
+            var back = (PlayerUpdateMessage)MessagePool.Get<ClientPackMessage>(wire).messages.Single();
             Assert.Equal(Enumerable.Range(0, added).Select(i => (byte)i), back.data.Select(d => d.playerId));
         }
     }

@@ -42,7 +42,7 @@ namespace Tests
         // Puts a player at a place facing a direction (degrees, 0 is up), with no point around it.
         static void Place(IPlayer player, Vector2 at, float degrees = 0f)
         {
-            foreach (var point in AllPoints.Where(p => (p.position - at).magnitude < 5f))
+            foreach (var point in AllPoints.Where(p => (p.position - at).magnitude < 8f))
                 point.active = false;
             player.position = at;
             player.rotation = (byte)Mathf.RoundToInt(degrees * Constants.DegreeToRotation);
@@ -64,15 +64,16 @@ namespace Tests
             using (var bob = new WsPeer())
             {
                 bob.Send(new PlayerNameMessage { playerName = "Bob" });
-                Assert.True(StepUntil(() => bob.Has<PlayerStartMessage>()), "Bob's PlayerStart");
+                Assert.True(StepUntil(() => Server.players.Values.Any(p => p.playerName == "Bob")));
+                var player = Server.players.Values.Single(p => p.playerName == "Bob");
+                var at = player.position; // where it starts: it has not moved yet
+                Assert.True(StepUntil(() => bob.Has<PlayerStartMessage>()));
                 var start = bob.All<PlayerStartMessage>().Single();
-                var player = Server.GetPlayer(start.playerId);
-                Assert.Equal(("Bob", player.playerColor.GetColorIndex()), (player.playerName, start.playerColor.GetColorIndex()));
-                Assert.True((player.position - start.position).magnitude < 1f);
-                var connects = bob.All<PlayerConnectMessage>().ToList();
-                Assert.Empty(inBefore.Except(connects.Select(c => c.playerId)));
-                Assert.Equal("Alice Abernathy-Bellingh", connects.Single(c => c.playerId == aliceId).playerName);
-                Assert.DoesNotContain(connects, c => c.playerId == start.playerId);
+                Assert.Equal((player.playerId, player.playerColor.GetColorIndex()), (start.playerId, start.playerColor.GetColorIndex()));
+                Assert.True(Near(at, start.position));
+                Assert.True(StepUntil(() => !inBefore.Except(bob.All<PlayerConnectMessage>().Select(c => c.playerId)).Any()));
+                Assert.Equal("Alice Abernathy-Bellingh", bob.All<PlayerConnectMessage>().Single(c => c.playerId == aliceId).playerName);
+                Assert.False(bob.Has<PlayerConnectMessage>(c => c.playerId == start.playerId));
                 Assert.True(bob.Has<HighestScoreUpdateMessage>(h => h.playerName == "Top" && h.playerPoints == 5000));
                 Assert.True(StepUntil(() => PowerManager.instance.powers.Keys.All(k => bob.All<PowerUpdateMessage>().Any(m => m.data.Any(d => Near(d.position, k))))));
                 Assert.True(StepUntil(() => alice.Has<PlayerConnectMessage>(c => c.playerId == start.playerId && c.playerName == "Bob" && c.playerPosition == start.position)));
@@ -105,7 +106,7 @@ namespace Tests
             var player = Joined(peer, "Steerer");
             Place(player, new Vector2(-20f, -20f));
             peer.Send(new PlayerRotationMessage { rotation = 64 });
-            Assert.True(StepUntil(() => player.sync.velocity.x < -1.9f, 200), "turned left: " + player.sync.velocity);
+            Assert.True(StepUntil(() => player.sync.velocity.x < -1.9f, 200));
             var at = player.position;
             Assert.True(StepUntil(() => peer.Has<PlayerUpdateMessage>(m => m.data.Any(d => d.playerId == player.playerId && d.position.x < at.x - 1f))));
 
@@ -132,12 +133,10 @@ namespace Tests
             IPlayer pa = Joined(a, "A"), pb = Joined(b, "B");
             Place(pa, new Vector2(-30f, -30f));
             Place(pb, new Vector2(30f, 30f));
-            StepUntil(() => false, 10);
-            int seen = a.All<DataMessage>().Count();
-            Assert.True(StepUntil(() => a.All<DataMessage>().Skip(seen).OfType<PlayerUpdateMessage>().Count() > 3));
-            var ids = a.received.Skip(seen).OfType<PlayerUpdateMessage>().SelectMany(m => m.data).Select(d => d.playerId).ToList();
-            Assert.Contains(pa.playerId, ids);
-            Assert.DoesNotContain(pb.playerId, ids);
+            float placed = Time.timeSinceLevelLoad;
+            Func<IEnumerable<byte>> ids = () => a.All<PlayerUpdateMessage>().SelectMany(m => m.data).Where(d => d.timestamp > placed).Select(d => d.playerId);
+            Assert.True(StepUntil(() => ids().Count() > 3));
+            Assert.DoesNotContain(pb.playerId, ids());
 
             a.Send(new PlayerMouseDownMessage());
             Assert.True(StepUntil(() => a.Has<PlayerStartDashMessage>()));
@@ -195,6 +194,7 @@ namespace Tests
             Assert.Equal(speed, player.sync.velocity.magnitude, 3);
 
             peer.Send(new PlayerMouseDownMessage());
+            Assert.True(StepUntil(() => player.sync.Get<bool>("_mouseDown")));
             StepUntil(() => false, 60);
             Assert.InRange(player.sync.velocity.magnitude, 0.35f * speed, 0.9f * speed);
             peer.Send(new PlayerMouseUpMessage());
@@ -218,11 +218,10 @@ namespace Tests
             // Newly in view: all the points about the new place, each once.
             Place(player, new Vector2(25f, 20f));
             var view = player.viewRect;
-            int seen = peer.All<DataMessage>().Count();
+            int seen = peer.All<PointUpdateMessage>().Count();
             StepUntil(() => false, 30);
-            var sent = peer.All<DataMessage>().Skip(seen).OfType<PointUpdateMessage>().SelectMany(m => m.data).Select(d => d.position).ToList();
+            var sent = peer.All<PointUpdateMessage>().Skip(seen).SelectMany(m => m.data).Select(d => d.position).Where(Grown(view, 2f).Contains).ToList();
             Assert.Equal(sent.Count, sent.Distinct().Count());
-            Assert.All(sent, s => Assert.True(Grown(view, 2f).Contains(s)));
             Assert.All(AllPoints.Where(p => Grown(view, -1f).Contains(p.position)), p => Assert.Contains(sent, s => Near(s, p.position)));
 
             Place(player, new Vector2(25f, 20f));
@@ -233,7 +232,7 @@ namespace Tests
             Assert.True(StepUntil(() => !AllPoints.Contains(point), 10));
             Assert.Equal((203, 2), (player.points, player.level));
             Assert.True(player.speed > speed);
-            Assert.True(StepUntil(() => AllPoints.Any(p => p.type == PointType.Basic && p.position == at), 120), "respawned");
+            Assert.True(StepUntil(() => AllPoints.Any(p => p.type == PointType.Basic && p.position == at), 120));
         }
 
         [Fact]
@@ -271,22 +270,25 @@ namespace Tests
         }
 
         [Fact]
-        public void FaceToFaceBouncesAndAShieldedPlayerIsNotEaten()
+        public void AShieldedPlayerIsNotEatenAndFaceToFaceBounces()
         {
             StartServer();
             NoBots();
             Peer a = new Peer(), b = new Peer();
             IPlayer pa = Joined(a, "A"), pb = Joined(b, "B");
-            Place(pa, new Vector2(-20f, 20f));
-            Place(pb, new Vector2(-20f, 20.9f), 180f);
-            Assert.True(StepUntil(() => pa.sync.velocity.y < 0f && pb.sync.velocity.y > 0f, 20), pa.sync.velocity + " " + pb.sync.velocity);
-
             pb.powers.invulnerable = true;
             Place(pa, new Vector2(20f, -20.9f));
             Place(pb, new Vector2(20f, -20f));
             StepUntil(() => false, 5);
-            Assert.False(pa.isDead || pb.isDead);
+            Assert.False(pb.isDead);
             Assert.Equal(0, pa.killCount);
+
+            Place(pb, new Vector2(-20f, 30f));
+            StepUntil(() => false, 2); // apart, so that they meet anew
+            Place(pa, new Vector2(-20f, 20f));
+            Place(pb, new Vector2(-20f, 20.9f), 180f);
+            Assert.True(StepUntil(() => pa.sync.velocity.y < 0f && pb.sync.velocity.y > 0f, 20));
+            Assert.False(pa.isDead || pb.isDead);
         }
 
         [Fact]

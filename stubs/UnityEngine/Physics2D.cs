@@ -96,6 +96,9 @@ namespace UnityEngine
 					}
 		}
 
+		// A deactivated object leaves its contacts, so touching again after it comes back is a new contact, as in Unity.
+		internal static void EndContacts(GameObject go) => _contacts.RemoveWhere(p => p.Item1._go == go || p.Item2._go == go);
+
 		static void Send(GameObject go, Collider2D other)
 		{
 			foreach (var c in go._components.ToArray())

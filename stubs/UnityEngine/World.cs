@@ -183,6 +183,8 @@ namespace UnityEngine
 						Disable(b);
 				}
 			if (!active)
+				Physics2D.EndContacts(go);
+			if (!active)
 				foreach (var co in coroutines)
 					if (co.owner._go == go)
 						co.Stop();

@@ -49,7 +49,7 @@ namespace Common
 
 		public virtual PowerComponent Spawn(PowerType type, Vector2 position)
 		{
-			var power = Powers.Create(type);
+			var power = Powers.Create(type, position);
 			power.Initialize(_duration);
 			var component = _pool.Get(position);
 			component.Initialize(power);

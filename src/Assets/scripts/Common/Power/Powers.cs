@@ -5,7 +5,8 @@ namespace Common
 	// One power per PowerType. Apply sets PlayerPowers' knobs; setting a factor knob to 0 resets it.
 	public static class Powers
 	{
-		public static IPower Create(PowerType type)
+		// The position is where the power lies; Random takes its effect from it.
+		public static IPower Create(PowerType type, Vector2 position = default(Vector2))
 		{
 			switch (type)
 			{
@@ -21,7 +22,7 @@ namespace Common
 				case PowerType.Spinning: return new SpinningPower();
 				case PowerType.ReverseControls: return new ReverseControlsPower();
 				case PowerType.Teleport: return new TeleportPower();
-				case PowerType.Random: return new RandomPower();
+				case PowerType.Random: return new RandomPower(position);
 				default: return new GhostPower();
 			}
 		}
@@ -118,21 +119,24 @@ namespace Common
 		public override void Remove(IPlayer player) { }
 	}
 
-	// The effect of another power, chosen at random; a stacked Random repeats the player's current choice, so one Remove undoes it.
+	// The effect of another power, chosen by the power's random position as clients receive it (half floats), so the server
+	// and every client choose the same; a stacked Random repeats the player's current choice, so one Remove undoes it.
 	public sealed class RandomPower : PowerBase
 	{
 		static readonly Dictionary<IPlayer, PowerType> _effects = new Dictionary<IPlayer, PowerType>();
+		readonly PowerType _effect;
+		public RandomPower(Vector2 position)
+		{
+			var effect = (PowerType)((Mathf.FloatToHalf(position.x) * 31 + Mathf.FloatToHalf(position.y)) % (PowerManager.powerTypes.Length - 1));
+			_effect = effect < PowerType.Random ? effect : effect + 1;
+		}
 		public override PowerType type { get { return PowerType.Random; } }
 		public override void Apply(IPlayer player)
 		{
 			PowerType effect;
 			if (!_effects.TryGetValue(player, out effect))
 			{
-				effect = PowerManager.powerTypes[Random.Range(0, PowerManager.powerTypes.Length - 1)];
-				if (effect == PowerType.Random)
-				{
-					effect = PowerType.Ghost;
-				}
+				effect = _effect;
 				_effects.Add(player, effect);
 			}
 			Powers.Create(effect).Apply(player);

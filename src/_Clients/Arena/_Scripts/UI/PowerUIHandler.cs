@@ -68,6 +68,7 @@ namespace Client
 				}
 
 				PowerDisplaySetup uiSetup = GetDisplaySetup(power.type);
+				if (uiSetup == null) { _powers[i] = null; continue; } // no vacant display was left for it
 				uiSetup.UpdateLifeLeft(power.lifeLeft);
 
 				if (power.lifeLeft <= 0)

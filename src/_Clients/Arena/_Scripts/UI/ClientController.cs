@@ -109,6 +109,11 @@ namespace Client
 			Disconnect(false);
 			ResetPlayers();
 			((LocalPointManager)PointManager.instance).ResetPoints();
+			// the powers seen in this game: the server sends the live ones again on the next join
+			foreach (var power in new System.Collections.Generic.List<PowerComponent>(PowerManager.instance.powers.Values))
+			{
+				PowerManager.instance.Return(power);
+			}
 			PowersUIController.instance.ResetPowersUI();
 			ScoreboardUIController.instance.ResetScoreboardUI();
 			StatsTextUIController.instance.ResetStatsUI();

@@ -153,7 +153,10 @@ namespace Host
                 Kit.Make("Powers", ui.transform, go =>
                 {
                     var powers = go.GetComponent<PowersUIController>();
-                    powers.Set("_uiSetup", powers.Get<PowerDisplaySetup[]>("_uiSetup"));
+                    var displays = powers.Get<PowerDisplaySetup[]>("_uiSetup"); // a display for each power type
+                    Array.Resize(ref displays, PowerManager.powerTypes.Length);
+                    powers.Set("_uiSetup", displays);
+                    SceneFill.Fill(powers);
                     powers.Set("_setup", PowerManager.powerTypes.Select(type => new PowerUISetup { type = type, sprite = new Sprite() }).ToArray());
                 }, typeof(PowersUIController));
                 Kit.Make("XPBar", ui.transform, null, typeof(XPBarUI));

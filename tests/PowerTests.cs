@@ -197,7 +197,7 @@ namespace Tests
                 GameFeedbackUI.Clear();
                 Eat(PowerType.Drunk);
                 Eat(PowerType.ReverseControls);
-                Eat(PowerType.Invulnerability); // no display is left for a third: the UI goes on without it
+                Eat(PowerType.Invulnerability);
                 Eat(PowerType.Drunk);
                 EngineLoop.Step(1);
                 foreach (var text in new[] { "powerEatenText: Drunk", "stack: 2", "lifeLeft: 10" })

@@ -68,7 +68,6 @@ namespace Client
 				}
 
 				PowerDisplaySetup uiSetup = GetDisplaySetup(power.type);
-				if (uiSetup == null) { _powers[i] = null; continue; } // no vacant display was left for it
 				uiSetup.UpdateLifeLeft(power.lifeLeft);
 
 				if (power.lifeLeft <= 0)

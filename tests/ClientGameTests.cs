@@ -22,6 +22,11 @@ namespace Tests
         static IPlayer Play()
         {
             Device("click playButton");
+            return Joined();
+        }
+
+        static IPlayer Joined()
+        {
             Assert.True(StepUntil(() => Local != null && Local.sync.last.timestamp > 0, 3000), Screen());
             WaitFor("pacemen alive");
             return Local;
@@ -119,10 +124,11 @@ namespace Tests
             {
                 StartClient();
                 Device("type nameField Bob");
-                var me = Play();
+                Device("click playButton");
+                WaitFor("text dashInstructionText: Hold the dash button to dash", 3000);
+                var me = Joined();
                 Steer(Inward(true));
                 Assert.Contains("text NameTextField(Clone): Bob", Screen());
-                Assert.Contains("text dashInstructionText: Hold the dash button to dash", Screen());
 
                 // the scoreboard, with the crown on its leader
                 var scoreboard = ScoreboardUIController.instance;

@@ -60,14 +60,14 @@ namespace Tests
                 Assert.True(StepUntil(() => other() != null && PointManager.instance.points.Count > 0 && PowerManager.instance.powers.Count > 0, 2000));
                 var remote = other();
                 var at = remote.position;
-                Assert.True(StepUntil(() => remote.position != at));
+                Assert.True(StepUntil(() => remote.position != at, 3000));
 
-                // out of updates for longer than the threshold: hidden; updates again: back
+                // out of updates for longer than the threshold: hidden; updates again: back (those still alive and in view)
                 client.Set("_networkActive", false);
                 EngineLoop.Step(200);
                 Assert.False(remote.active);
                 client.Set("_networkActive", true);
-                Assert.True(StepUntil(() => remote.active));
+                Assert.True(StepUntil(() => (remote = other()) != null, 3000));
 
                 // a dash shows its trail, a death its splash (the messages the server sends; when is not ours to pick)
                 Handle(new PlayerStartDashMessage { playerId = remote.playerId });

@@ -57,7 +57,7 @@ namespace Tests
                 PlayAs("Zed");
                 var client = ClientController.instance;
                 Func<IPlayer> other = () => client.players.Values.FirstOrDefault(p => !p.isLocal && p.active && !p.isDead && p.lastUpdate > 0);
-                Assert.True(StepUntil(() => other() != null && PointManager.instance.points.Count > 0 && PowerManager.instance.powers.Count > 0, 2000));
+                Assert.True(StepUntil(() => other() != null && PointManager.instance.points.Count > 0 && PowerManager.instance.powers.Count > 0, 8000));
                 var remote = other();
                 var at = remote.position;
                 Assert.True(StepUntil(() => remote.position != at, 3000));

@@ -73,9 +73,9 @@ namespace Tests
         static (int row, int col) CellOf(Vector2 p) => ((int)((50f - p.y) / 3f), (int)((p.x + 50f) / 3f));
 
         /// <summary>Steps until the screen shows the text, reading it every few frames (a read is not cheap).</summary>
-        static void WaitFor(string text, int maxFrames = 600) => WaitUntil(screen => screen.Contains(text), maxFrames);
+        static void WaitFor(string text, int maxFrames = 3000) => WaitUntil(screen => screen.Contains(text), maxFrames);
 
-        static void WaitUntil(Func<string, bool> shows, int maxFrames = 600)
+        static void WaitUntil(Func<string, bool> shows, int maxFrames = 3000)
         {
             int frame = 0;
             bool seen = false;

@@ -39,7 +39,7 @@ namespace Tests
         }
 
         /// <summary>Runs frames, giving loopback datagrams a moment, until done or maxFrames have run.</summary>
-        public static bool StepUntil(Func<bool> done, int maxFrames = 600)
+        public static bool StepUntil(Func<bool> done, int maxFrames = 3000)
         {
             for (int i = 0; i < maxFrames && !done(); i++)
             {

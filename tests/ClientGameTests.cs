@@ -254,10 +254,9 @@ namespace Tests
                 Assert.True(Shows("_highestScorerText"));
 
                 // a kill: a player eaten by another next to the local player, the nearest one alive
-                var handle = typeof(ClientController).GetMethod("Handle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 var others = client.players.Values.Where(p => !p.isLocal && !p.isDead).Take(2).ToList();
                 others[1].active = true;
-                void Eaten(IPlayer player, Vector2 at) => handle.Invoke(client, new object[] { new PlayerEatenMessage { playerId = player.playerId, position = at, eatenType = EatenType.Player } });
+                void Eaten(IPlayer player, Vector2 at) => Handle(new PlayerEatenMessage { playerId = player.playerId, position = at, eatenType = EatenType.Player });
                 Eaten(others[0], others[1].position);
                 Assert.False(Shows("_killText"));
                 Eaten(others[1], me.position + new Vector2(0.5f, 0f));

@@ -21,12 +21,6 @@ namespace Tests
             return ClientController.instance.localPlayer;
         }
 
-        static void Handle(DataMessage message)
-        {
-            typeof(ClientController).GetMethod("Handle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(ClientController.instance, new object[] { message });
-        }
-
         [Fact]
         public void Play()
         {

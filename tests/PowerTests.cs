@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Client;
 using Common;
 using Host;
@@ -172,11 +171,10 @@ namespace Tests
         // What the server sends when the local player picks up a power: the power where it lies, then PowerEaten.
         private static void Eat(PowerType type)
         {
-            var handle = typeof(ClientController).GetMethod("Handle", BindingFlags.NonPublic | BindingFlags.Instance);
             var player = ClientController.instance.localPlayer;
             var position = player.position;
-            handle.Invoke(ClientController.instance, new object[] { new PowerUpdateMessage { data = new List<PowerData> { new PowerData { type = type, position = position, lifeLeft = 30f } } } });
-            handle.Invoke(ClientController.instance, new object[] { new PowerEatenMessage { playerId = player.playerId, position = position } });
+            Handle(new PowerUpdateMessage { data = new List<PowerData> { new PowerData { type = type, position = position, lifeLeft = 30f } } });
+            Handle(new PowerEatenMessage { playerId = player.playerId, position = position });
         }
 
         [Fact]

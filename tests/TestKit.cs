@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Client;
 using Common;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -66,6 +68,12 @@ namespace Tests
         protected static string Screen()
         {
             return DeviceConsole.Screen();
+        }
+
+        /// <summary>A message as the client handles it off the network, for what the real server can't be made to send on cue.</summary>
+        protected static void Handle(DataMessage message)
+        {
+            typeof(ClientController).GetMethod("Handle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ClientController.instance, new object[] { message });
         }
 
         /// <summary>A device command, as typed on the client's standard input.</summary>

@@ -20,6 +20,11 @@ namespace UnityEngine
 		static Touch? _touch;
 		static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>();
 
+		static Input()
+		{
+			EngineLoop.resetting += () => { _touch = null; _keysDown.Clear(); };
+		}
+
 		public static int touchCount => _touch.HasValue ? 1 : 0;
 		public static Touch GetTouch(int index) => _touch.Value;
 		public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);

@@ -13,6 +13,7 @@ namespace UnityEngine
 		public static event Action frameStarted;
 		public static event Action afterUpdate;
 		public static event Action afterLateUpdate;
+		internal static event Action resetting; // state kept by the other stand-ins (the device's input)
 
 		internal static float stepFrameTime = 1f / 60f;
 
@@ -56,6 +57,7 @@ namespace UnityEngine
 			Time.Clear();
 			PlayerPrefs._values = null;
 			Application._quitting = false;
+			resetting?.Invoke();
 		}
 
 		static void Frame(float dt)

@@ -41,6 +41,21 @@ namespace Tests
             client.Set("_disconnectTimeout", 500u).InitializeNetwork();
             Device("click playButton");
             Assert.True(StepUntil(() => Screen().Contains("Could not connect"), 3000), Screen());
+
+            // the server comes up; back from a long pause the menu reconnects, and Play plays
+            using (new ServerProcess())
+            {
+                MobileLifeCycle.instance.Set("_maxUnfocusedTime", 0.5f);
+                for (int i = 0; i < 10 && !Screen().Contains("connectMessageText: Ready"); i++)
+                {
+                    Device("pause");
+                    System.Threading.Thread.Sleep(600);
+                    Device("resume");
+                    StepUntil(() => Screen().Contains("Ready") || Screen().Contains("Could not connect"), 1000);
+                }
+                Device("click playButton");
+                Assert.True(StepUntil(() => client.localPlayer != null, 3000), Screen());
+            }
         }
 
         [Fact]

@@ -93,6 +93,7 @@ namespace Tests
                     AssertSame(pack.messages[i], back.messages[i]);
                 Assert.Equal(2, back.messages.OfType<PointUpdateMessage>().Single().data.Count);
             }
+            MessagePool.Return(new ClientPackMessage()); // one that never held a message goes back too
         }
 
         [Fact]

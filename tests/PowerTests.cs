@@ -192,6 +192,9 @@ namespace Tests
                 var angle = input.GetAngleFromDelta(new Vector2(0f, 1f));
                 var renderer = player.transform.GetComponent<SpriteRenderer>();
 
+                // two displays, as the controller has by default: a third power at once shows on none, and the UI goes on
+                var ui = PowersUIController.instance;
+                ui.Set("_uiSetup", ui.Get<PowerDisplaySetup[]>("_uiSetup").Take(2).ToArray());
                 GameFeedbackUI.Clear();
                 Eat(PowerType.Drunk);
                 Eat(PowerType.ReverseControls);

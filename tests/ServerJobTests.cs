@@ -59,6 +59,8 @@ namespace Tests
             ScoreboardManager.instance.Set("_highestScorer", new HighScorer { playerName = "Top", playerPoints = 5000 });
             var alice = new Peer();
             var aliceId = alice.Join(" \t Alice Abernathy-Bellingham of Cornwall \r\n").playerId;
+            // first in, first out: the others and the start come before any update queued after them
+            Assert.All(alice.received.TakeWhile(m => !(m is PlayerStartMessage)), m => Assert.IsType<PlayerConnectMessage>(m));
             var inBefore = Server.players.Keys.ToList();
 
             using (var bob = new WsPeer())

@@ -104,11 +104,17 @@ namespace Tests
         {
             StartServer();
             AIManager.instance.Set("_botCount", 0);
+            // as on a server just started, no connect message is pooled: the bots' reuse the spring-dash watcher's
+            ((IDictionary<Type, Queue<DataMessage>>)typeof(MessagePool).GetField("_messages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove(typeof(PlayerConnectMessage));
             var peer = new Peer();
-            peer.Join("Watcher");
+            Assert.True(StepUntil(() => { peer.Poll(); return peer.connected; }));
+            peer.Send(new PlayerNameMessage { playerName = "Watcher", dashMode = DashMode.SpringDash });
+            Assert.True(StepUntil(() => ServerController.instance.players.Values.Any(p => p.playerName == "Watcher")));
             int minimum = PlayerCount + 3;
             BotPlayerManager.instance.Set("_minBotPlayers", minimum);
             Assert.True(StepUntil(() => PlayerCount == minimum, 400));
+            Assert.True(StepUntil(() => peer.All<PlayerConnectMessage>().Count() >= minimum - 1));
+            Assert.All(peer.All<PlayerConnectMessage>(), m => Assert.Equal(DashMode.Default, m.dashMode));
             Run(2f);
             Assert.Equal(minimum, PlayerCount);
 
@@ -190,6 +196,14 @@ namespace Tests
             Assert.NotNull(Player(idTalker));
             Assert.NotNull(Player(idQuiet));
             Assert.True(StepUntil(() => talker.Has<PlayerDisconnectPackMessage>(m => m.data.Contains(idSilent))));
+
+            // one whose connection the transport has already dropped goes all the same, and the next after it
+            var quietConnection = ConnectionHandler.GetConnectionInfo(idQuiet);
+            Assert.True(UnityEngine.Networking.NetworkTransport.Disconnect(quietConnection.socketId, quietConnection.connectionId, out _));
+            Skip(limit + every);
+            Skip(every);
+            Assert.Null(Player(idQuiet));
+            Assert.Null(Player(idTalker));
         }
 
         [Fact]

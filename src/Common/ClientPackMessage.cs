@@ -141,7 +141,7 @@ namespace Common
 
         public virtual void Dispose()
         {
-            var messages = _messages;
+            var messages = this.messages;
             var count = messages.Count;
 
             for ( int i = 0; i < count; ++i )

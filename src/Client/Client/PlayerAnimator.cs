@@ -229,7 +229,7 @@ namespace Client {
 		}
 
 		private void StartTrail() {
-			if (_showSpeedTrails && !_trailParticles.isPlaying) {
+			if (_enabled && _showSpeedTrails && !_trailParticles.isPlaying) {
 				_trailParticles.transform.position = _player.position - (Vector2)(_player.transform.forward * _trailDistance);
 				_trailParticles.Play();
 			}

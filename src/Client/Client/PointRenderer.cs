@@ -69,6 +69,8 @@ namespace Client {
 			if (time - _lastEnable < _startScaleTime) {
 				var scale = Mathf.Lerp(0f, _startSize, (time - _lastEnable) / _startScaleTime);
 				transform.localScale = new Vector3(scale, scale, 1f);
+			} else if (transform.localScale.x != _startSize) {
+				transform.localScale = new Vector3(_startSize, _startSize, 1f);
 			} else if (_highQuality) {
 				var diff = (_maxScale - _minScale);
 				var scale = _minScale + (diff - Mathf.PingPong(((time + _randomTime) - (_lastEnable + _startScaleTime)) * _scaleSpeed, diff));

@@ -26,7 +26,6 @@ namespace Client
         private void OnEnable()
         {
             _client = ClientController.instance;
-            _updateRate = 1f / _updateRate;
         }
 
         public void Tick()
@@ -42,7 +41,7 @@ namespace Client
             {
                 return;
             }
-            _lastUpdate = currTime + _updateRate;
+            _lastUpdate = currTime + 1f / _updateRate;
 
 
             // text update

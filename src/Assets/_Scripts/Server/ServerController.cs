@@ -472,6 +472,7 @@ namespace Server
             msg.playerColor = color;
             msg.playerPosition = position;
             msg.skinType = playerBot.skinType;
+            msg.dashMode = playerBot.dashMode;
             MessageHandler.AddToAllMessage(msg, false);
         }
 

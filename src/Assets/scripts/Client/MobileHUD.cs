@@ -65,7 +65,7 @@ namespace Client
 
         protected override void OnDestroy()
         {
-            MobileAds.Dispose();
+            if (instance == this) MobileAds.Dispose();
             
             base.OnDestroy();
         }

@@ -191,6 +191,7 @@ namespace Client.Menu
         private void EnablePlayButton()
         {
             _mobileReferences.playButton.interactable = _mobileReferences.skinButton.interactable = true;
+            _pressedPlay = false;
 
             _connectMessageText.text = "Ready";
         }

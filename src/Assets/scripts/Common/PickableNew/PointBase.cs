@@ -58,7 +58,7 @@ namespace Common
 						ratio *= _botPointFactor;
 					}
 
-					player.points += ratio;
+					player.points += (ushort)Mathf.Min(ratio, ushort.MaxValue - player.points);
 				}
 
 				SingletonMonoBehaviour<PointManager>.instance.Return(this);

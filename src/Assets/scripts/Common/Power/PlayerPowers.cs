@@ -97,8 +97,8 @@ namespace Common
 				var currentTime = 0f;
 				do
 				{
-					tr.localScale = Vector2.Lerp(originalScale, targetScale, currentTime / _scaleDuration);
 					currentTime += Time.deltaTime;
+					tr.localScale = Vector2.Lerp(originalScale, targetScale, currentTime / _scaleDuration);
 					yield return 0f;
 				} while (currentTime <= _scaleDuration && _player.active && !_player.isDead);
 			}

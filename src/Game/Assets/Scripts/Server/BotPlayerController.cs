@@ -39,7 +39,7 @@ namespace Server
                 return;
             }
 
-            _player.rotation = (byte) Mathf.Lerp(_player.rotation, _rotation, Time.deltaTime * _rotationSpeed);
+            _player.rotation = (byte) Mathf.MoveTowards(_player.rotation, _rotation, Mathf.Max(1f, Mathf.Abs(_rotation - _player.rotation) * Time.deltaTime * _rotationSpeed));
 
             float now = Time.timeSinceLevelLoad;
             if (now < _lastInput)
@@ -49,7 +49,7 @@ namespace Server
 
             _lastInput = now + Random.Range(_minInputFrequency, _maxInputFrequency);
 
-            _rotation = Mathf.Min(255f, Random.Range(0f, 360f));
+            _rotation = Mathf.Min(255f, Random.Range(0f, 360f) * Constants.DegreeToRotation);
         }
 
         protected override void OnDeath()

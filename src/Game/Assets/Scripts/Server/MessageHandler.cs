@@ -49,15 +49,16 @@ namespace Server
             {
                 List<ClientPackMessage> list = enumerator.Current.Value;
 
-                for (var i = list.Count - 1; i >= 0; i--)
+                for (var i = 0; i < list.Count; i++)
                 {
                     ClientPackMessage pack = list[i];
 
                     SendPack(enumerator.Current.Key, pack);
 
                     MessagePool.Return(pack);
-                    list.RemoveAt(i);
                 }
+
+                list.Clear();
             }
 
             _nextSend = now + _frequency;

@@ -87,10 +87,8 @@ namespace Server
         private static void WorkaroundDisconnect(IPlayer player, ConnectionInfo connectionInfo)
         {
             byte error;
-            if (!NetworkTransport.Disconnect(connectionInfo.socketId, connectionInfo.connectionId, out error))
-            {
-                return;
-            }
+            // A connection the transport has already dropped is cleaned up all the same.
+            NetworkTransport.Disconnect(connectionInfo.socketId, connectionInfo.connectionId, out error);
 
             _server.CleanUpPlayer(connectionInfo.socketId, connectionInfo.connectionId);
         }

@@ -25,7 +25,7 @@ namespace Client
 		void OnEnable()
 		{
 			_client = SingletonMonoBehaviour<ClientController>.instance;
-			_miniMap = new Texture2D(Constants.mapRows, Constants.mapRows, TextureFormat.ARGB32, false);
+			if (_miniMap == null) _miniMap = new Texture2D(Constants.mapRows, Constants.mapRows, TextureFormat.ARGB32, false);
 			_miniMap.filterMode = FilterMode.Point;
 			ResetMinimap();
 			_image.texture = _miniMap;

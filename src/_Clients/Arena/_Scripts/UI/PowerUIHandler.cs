@@ -78,7 +78,7 @@ namespace Client
 			}
 		}
 
-		private void AddPowerUI(IPower power)
+		private bool AddPowerUI(IPower power)
 		{
 			PowerType type = power.type;
 			PowerUISetup powerUI = GetUISetup(type);
@@ -86,7 +86,7 @@ namespace Client
 			if(powerUI == null || powerUI.sprite == null)
 			{
 				Helpers.DebugError(ToString(), " AddPowerUI() missing power UI setup for power of type == ", type.ToString());
-				return;
+				return false;
 			}
 			
 			PowerDisplaySetup uiSetup = null;
@@ -104,7 +104,7 @@ namespace Client
 			if(uiSetup == null)
 			{
 				Helpers.DebugError(this + " AddPowerUI() could not find vacant UI setup?");
-				return;
+				return false;
 			}
 
 			Image image = uiSetup.image;
@@ -114,6 +114,7 @@ namespace Client
 			TextMeshProUGUI lifeText = uiSetup.lifeLeft;
 			lifeText.gameObject.SetActive(true);
 			lifeText.text = power.lifeLeft.ToString("F0");
+			return true;
 		}
 
 		private void DeactivateUI()
@@ -179,8 +180,7 @@ namespace Client
 
 			if(!found)
 			{
-				AddPowerUI(power);
-				_powers.Add(power);
+				if (AddPowerUI(power)) _powers.Add(power);
 				return;
 			}
 

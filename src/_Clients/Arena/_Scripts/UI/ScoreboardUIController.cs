@@ -115,7 +115,7 @@ namespace Client
 						uiItem.speedField.color = uiItem.nameField.color = playerColor;
 						uiItem.speedField.enableVertexGradient = uiItem.nameField.enableVertexGradient = false;
 
-						if(i == 0)
+						if(i == 0 && player.isLocal)
 						{
 							GameFeedbackUI.ScoreboardChange("#1");
 						}

@@ -16,7 +16,7 @@ namespace Common
         {
             foreach (var setup in poolSetup)
             {
-                _pools.Add(setup.type, new ParticleSystemPool(setup.prefab, gameObject, setup.initialInstanceCount));
+                if (!_pools.ContainsKey(setup.type)) _pools.Add(setup.type, new ParticleSystemPool(setup.prefab, gameObject, setup.initialInstanceCount));
             }
         }
 

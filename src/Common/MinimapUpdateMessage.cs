@@ -20,17 +20,17 @@ namespace Common
 
         protected override sealed void Serialize( NetSerializer s )
         {
-            for ( int i = cells.Length, j = 0; j < i; ++j )
+            for ( int length = cells.Length, i = 0; i < length; ++i )
             {
-                s.Write( cells[j] );
+                s.Write( cells[i] );
             }
         }
 
         protected override sealed void Deserialize( NetDeserializer s )
         {
-            for ( int i = cells.Length, j = 0; j < i; ++j )
+            for ( int length = cells.Length, i = 0; i < length; ++i )
             {
-                cells[j] = s.ReadByte();
+                cells[i] = s.ReadByte();
             }
         }
 

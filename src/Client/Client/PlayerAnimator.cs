@@ -54,9 +54,9 @@ namespace Client {
 		private PlayerComponent _player;
 		private ParticleSystem _trailParticles;
 
-		private bool _switch = false;
+		private bool _closing = false;
 		private int _index = 0;
-		private float _lastUpdate = 0f;
+		private float _nextUpdate = 0f;
 		private float _lastEaten = 0f;
 		private bool _highQuality = false;
 		private bool _enabled = false;
@@ -80,7 +80,7 @@ namespace Client {
 		}
 
 		private void OnEnable() {
-			_lastUpdate = _lastEnable = Time.timeSinceLevelLoad;
+			_nextUpdate = _lastEnable = Time.timeSinceLevelLoad;
 			_lastEaten = 0f;
 			_enabled = true;
 			_invisible = false;
@@ -125,14 +125,14 @@ namespace Client {
 			}
 
 			float time = Time.timeSinceLevelLoad;
-			if (time < _lastUpdate) {
+			if (time < _nextUpdate) {
 				return;
 			}
 
 			if (!_player.isDead) {
 				float speedPercentage = _player.sync.speed / _player.sync.maxSpeed;
 				float interval = _animationInterval * (1f + speedPercentage);
-				_lastUpdate = time + 1f / interval;
+				_nextUpdate = time + 1f / interval;
 
 				// Fade player in if applicable
 				if (_highQuality && time - _lastEnable < _fadeInTime) {
@@ -151,16 +151,16 @@ namespace Client {
 
 				// Animate
 				_mainRenderer.sprite = _sprites[_index];
-				_index += _switch ? -1 : 1;
+				_index += _closing ? -1 : 1;
 				if (_index >= _sprites.Length) {
-					_switch = true;
+					_closing = true;
 					_index--;
 				} else if (_index < 0) {
-					_switch = false;
+					_closing = false;
 					_index++;
 				}
 			} else {
-				_lastUpdate = time + 1f / _deathAnimationInterval;
+				_nextUpdate = time + 1f / _deathAnimationInterval;
 
 				if (_highQuality && _lastEaten > 0f) {
 					_allRenderers.FadeOut(_lastEaten, _fadeOutTime);
@@ -176,8 +176,8 @@ namespace Client {
 
 		private void HandlePupils() {
 			var scale = _player.transform.localScale.x;
-			var dir = (float)(1.411764705882353 * _player.rotation * Mathf.Deg2Rad);
-			var direction = new Vector2(Mathf.Sin(-dir), Mathf.Cos(dir));
+			var angle = (float)(1.411764705882353 * _player.rotation * Mathf.Deg2Rad);
+			var direction = new Vector2(Mathf.Sin(-angle), Mathf.Cos(angle));
 
 			for (int i = 0; i < _pupils.Length; i++) {
 				Vector2 origin = _pupils[i].parent.position;

@@ -19,7 +19,7 @@ namespace Client {
 
 		private ClientPowerComponent _power;
 		private SpriteRenderer _renderer;
-		private float _lastRender = 0f;
+		private float _nextRender = 0f;
 		private float _frequency = 0f;
 
 		private void Awake() {
@@ -51,10 +51,10 @@ namespace Client {
 				return;
 			}
 
-			if (time < _lastRender) {
+			if (time < _nextRender) {
 				return;
 			}
-			_lastRender = time + _frequency;
+			_nextRender = time + _frequency;
 
 			var percentage = 1f - (lifeLeft / power.duration);
 			var colorAlpha = ((0.5f + 0.5f * Mathf.Sin((power.duration -lifeLeft) * _flashSpeed)) * percentage);

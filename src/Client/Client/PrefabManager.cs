@@ -14,10 +14,10 @@ namespace Client {
 		protected override void Awake() {
 			base.Awake();
 
-			var skins = (SkinType[])Enum.GetValues(typeof(SkinType));
-			_skins = new Material[skins.Length];
-			_skinColors = new Gradient[skins.Length];
-			foreach (var skin in skins) {
+			var skinTypes = (SkinType[])Enum.GetValues(typeof(SkinType));
+			_skins = new Material[skinTypes.Length];
+			_skinColors = new Gradient[skinTypes.Length];
+			foreach (var skin in skinTypes) {
 				_skins[(int)skin] = new Material(Shader.Find("Sprites/Default")) { name = skin.ToString() };
 
 				var gradient = new Gradient();

@@ -19,7 +19,7 @@ namespace Client
 
         private ClientController _client;
 
-        private float _lastUpdate;
+        private float _nextUpdate;
 
         private string _lastHighestScorer = string.Empty;
 
@@ -31,7 +31,7 @@ namespace Client
         public void Tick()
         {
             float currTime = Time.timeSinceLevelLoad;
-            if ( currTime < _lastUpdate )
+            if ( currTime < _nextUpdate )
             {
                 return;
             }
@@ -41,7 +41,7 @@ namespace Client
             {
                 return;
             }
-            _lastUpdate = currTime + 1f / _updateRate;
+            _nextUpdate = currTime + 1f / _updateRate;
 
 
             // text update

@@ -12,9 +12,9 @@ namespace Server
         private float _frequency;
 
         /// <summary>
-        /// the last time at which a point sync message was sent from the server
+        /// the time after which the next point sync message is sent from the server
         /// </summary>
-        private float _lastPointSend;
+        private float _nextPointSend;
 
         /// <summary>
         /// list of the last points the client had in their view radius
@@ -59,7 +59,7 @@ namespace Server
             //NOTE: These must be assigned here not in Awake since this behaviour is pooled
             base.OnEnable();
             _frequency = 1f / _pointsSendRate;
-            _lastPointSend = Time.timeSinceLevelLoad + _frequency;
+            _nextPointSend = Time.timeSinceLevelLoad + _frequency;
         }
 
         /// <summary>
@@ -83,10 +83,10 @@ namespace Server
             //only tick on this quicker than real frame rate update tick so the messages
             //can be packaged/buffered rather than instantly sent when a collision happens on the client for instance
             var currentTime = Time.timeSinceLevelLoad;
-            if (currentTime < _lastPointSend)
+            if (currentTime < _nextPointSend)
                 return;
 
-            _lastPointSend = currentTime + _frequency;
+            _nextPointSend = currentTime + _frequency;
 
             _currentPoints.Clear();
 

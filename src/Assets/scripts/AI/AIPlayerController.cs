@@ -36,7 +36,7 @@ namespace Server.AI
 		[SerializeField, Tooltip("How many seconds at maximum the AI charges up a dash."), Range(0.1f, 10f)]
 		private float _maxDashDuration = 5f;
 
-		private float _lastDash;
+		private float _nextDash;
 
 		private bool _spinning;
 		private CoroutineHandle _spinHandle;
@@ -72,9 +72,9 @@ namespace Server.AI
 		{
 			get
 			{
-				var points = _player.points / Constants.floatingUshortMax;
+				var pointsFraction = _player.points / Constants.floatingUshortMax;
 
-				return _minScanRadius + (_maxScanRadius - _minScanRadius) * points;
+				return _minScanRadius + (_maxScanRadius - _minScanRadius) * pointsFraction;
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace Server.AI
 			var direction = target - aiPosition;
 			var normDirection = direction.normalized;
 			var obstaclesMask = SingletonMonoBehaviour<AIManager>.instance.obstaclesLayer;
-			var targetPos = _player.position;
+			var ownPosition = _player.position;
 			var obstacles = AIContext.colliderBuffer;
 			Physics2D.OverlapCircleNonAlloc(_player.position, scanRadius, obstacles, obstaclesMask);
 
@@ -195,7 +195,7 @@ namespace Server.AI
 				}
 
 				var obstaclePos = (Vector2) obstacle.transform.position;
-				var avoidDir = targetPos - obstaclePos;
+				var avoidDir = ownPosition - obstaclePos;
 				var avoidMagnitude = avoidDir.magnitude;
 				var avoidPower = Mathf.Max(1f, scanRadius - avoidMagnitude);
 
@@ -203,8 +203,8 @@ namespace Server.AI
 			}
 
 			var newAngle = Mathf.Atan2(normDirection.y, normDirection.x) * Mathf.Rad2Deg - 90f + Random.Range(-_rotationImprecision, _rotationImprecision);
-			var normalizedRot = (float) (_player.rotation * 1.411764705882353);
-			var rotation = Mathf.MoveTowardsAngle(normalizedRot, newAngle, _rotationDelta);
+			var currentAngle = (float) (_player.rotation * 1.411764705882353);
+			var rotation = Mathf.MoveTowardsAngle(currentAngle, newAngle, _rotationDelta);
 
 			_player.rotation = (byte) Mathf.RoundToInt((float) (rotation * 0.7083333333333334));
 
@@ -228,9 +228,9 @@ namespace Server.AI
 		{
 			var time = Time.timeSinceLevelLoad;
 
-			if (time > _lastDash)
+			if (time > _nextDash)
 			{
-				_lastDash = time + _maxDashFrequency;
+				_nextDash = time + _maxDashFrequency;
 				_player.sync.MouseDown();
 
 				Timing.RunCoroutine(StopDash());

@@ -18,7 +18,7 @@ namespace Server.AI
 		public override float Score(IAIContext context, ScoredPosition option)
 		{
 			var ctx = (AIManagerContext) context;
-			var innerRadius = _innerRadius * _innerRadius;
+			var innerRadiusSqr = _innerRadius * _innerRadius;
 			var position = option.position;
 			var obstacles = ctx.manager.obstacles;
 			Obstacle nearestObstacle = null;
@@ -31,7 +31,7 @@ namespace Server.AI
 				var dirSqr = (obstacle.position - position).sqrMagnitude;
 
 				// BLOCKED!
-				if (dirSqr < innerRadius)
+				if (dirSqr < innerRadiusSqr)
 				{
 					return 0f;
 				}

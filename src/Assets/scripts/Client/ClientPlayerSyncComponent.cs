@@ -122,7 +122,7 @@ namespace Client
 		{
 		}
 
-		public override void HandleCollision(Server.CollisionData _collision)
+		public override void HandleCollision(Server.CollisionData collisionData)
 		{
 		}
 

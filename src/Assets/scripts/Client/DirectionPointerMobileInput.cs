@@ -59,12 +59,12 @@ namespace Client
 						var angle = _input.GetAngleFromDelta(delta);
 						_input.SendAngleCalculationUpdate(delta, angle);
 
-						var scDelta = _cam.WorldToScreenPoint(_player.position + delta / mag *
+						var pointerScreenPos = _cam.WorldToScreenPoint(_player.position + delta / mag *
 							// multiply by magnitude to have consistent scaling behaviour
 							// +100% cursor screen space distance movement => +100% cursor player distance 
 							(Mathf.Max(1f, mag * _input.pointerDeltaFactor) * (pt.localScale.x + _input.minPointerDistance)));
 
-						_directionPointerTargetPos = new Vector2(scDelta.x, screenHeight - scDelta.y);
+						_directionPointerTargetPos = new Vector2(pointerScreenPos.x, screenHeight - pointerScreenPos.y);
 						_directionPointerTargetRot = Quaternion.AngleAxis(angle - 90f, Vector3.forward);
 					}
 					else

@@ -9,8 +9,8 @@ namespace Client
 
         private SpriteRenderer _mainRenderer;
 
-        private float _lastUpdate;
-        private bool  _switch;
+        private float _nextUpdate;
+        private bool  _closing;
         private int   _index;
 
 		#region Pupils
@@ -30,31 +30,31 @@ namespace Client
 
         private void Awake() { _mainRenderer = GetComponent<SpriteRenderer>(); }
 
-        private void OnEnable() { _lastUpdate = Time.timeSinceLevelLoad; }
+        private void OnEnable() { _nextUpdate = Time.timeSinceLevelLoad; }
 
         private void Update()
         {
             float time = Time.timeSinceLevelLoad;
 
-            if(time < _lastUpdate) return;
+            if(time < _nextUpdate) return;
 
             // get anim delay
-            _lastUpdate = time + (1f / _animationInterval);
+            _nextUpdate = time + (1f / _animationInterval);
 
             // set current sprite
             _mainRenderer.sprite = _sprites[_index];
 
             // calculate next index
-            _index += _switch ? -1 : 1;
+            _index += _closing ? -1 : 1;
 
             if(_index >= _sprites.Length) // began closing
             {
-                _switch = true;
+                _closing = true;
                 _index--;
             }
             else if(_index < 0) // now opening
             {
-                _switch = false;
+                _closing = false;
                 _index++;
             }
 

@@ -67,7 +67,7 @@ namespace Common
 		private ClientController _client;
 		private float _zoomVelocity;
 		private IPlayer _player;
-		private float _lastSend;
+		private float _nextSend;
 		private bool _mouseDown;
 		private bool _mouseUp;
 		private Camera _cam;
@@ -110,10 +110,10 @@ namespace Common
 				return;
 
 			var now = Time.timeSinceLevelLoad;
-			if (now < _lastSend)
+			if (now < _nextSend)
 				return;
 
-			_lastSend = now + _sendFrequency;
+			_nextSend = now + _sendFrequency;
 
 			if (!_player.powers.spinning)
 				SendRotationUpdate();
@@ -177,8 +177,8 @@ namespace Common
 
 			var viewRect = _player.viewRect;
 
-			var diag = Mathf.Min(viewRect.size.x, viewRect.size.y);
-			var maxPlayerZoom = Mathf.Min(_maxZoom, diag * .5f);
+			var shortSide = Mathf.Min(viewRect.size.x, viewRect.size.y);
+			var maxPlayerZoom = Mathf.Min(_maxZoom, shortSide * .5f);
 
 			// zoom out as we are moving faster
 			var zoom = maxPlayerZoom;

@@ -153,25 +153,25 @@ namespace Server
 
         private ushort GetPointsCount(int pointsPool)
         {
-            int ppoint = 1;
+            int pointCount = 1;
             if (pointsPool > 30000)
-                ppoint = 25;
+                pointCount = 25;
             else if (pointsPool > 20000)
-                ppoint = 20;
+                pointCount = 20;
             else if (pointsPool > 15000)
-                ppoint = 15;
+                pointCount = 15;
             else if (pointsPool > 10000)
-                ppoint = 12;
+                pointCount = 12;
             else if (pointsPool > 6000)
-                ppoint = 9;
+                pointCount = 9;
             else if (pointsPool > 2000)
-                ppoint = 7;
+                pointCount = 7;
             else if (pointsPool > 500)
-                ppoint = 5;
+                pointCount = 5;
             else if (pointsPool > 120)
-                ppoint = 2;
+                pointCount = 2;
 
-            return (ushort) Mathf.Clamp(Mathf.FloorToInt(pointsPool / ppoint), 0, ushort.MaxValue);
+            return (ushort) Mathf.Clamp(Mathf.FloorToInt(pointsPool / pointCount), 0, ushort.MaxValue);
         }
 
         private PointType GetPointType(int points)

@@ -289,8 +289,8 @@ namespace Server
 
             _player.points -= Math.Min(points, lostPoints);
 
-            var points3 = (int)(points * _dashPointsCost);
-            PointManager.instance.SpawnTrailPoints(_player.position, up, points3);
+            var trailPoints = (int)(points * _dashPointsCost);
+            PointManager.instance.SpawnTrailPoints(_player.position, up, trailPoints);
         }
 
         /// <inheritdoc />

@@ -51,14 +51,14 @@ namespace Common
 				if (player.points + points < ushort.MaxValue)
 				{
 					// Ratio per player level: The higher level the player, the fewer the point gain.
-					var ratio = (ushort)Mathf.CeilToInt((1f - player.points / (float)ushort.MaxValue) * points);
+					var gain = (ushort)Mathf.CeilToInt((1f - player.points / (float)ushort.MaxValue) * points);
 
 					if(player.isBot)
 					{
-						ratio *= _botPointFactor;
+						gain *= _botPointFactor;
 					}
 
-					player.points += (ushort)Mathf.Min(ratio, ushort.MaxValue - player.points);
+					player.points += (ushort)Mathf.Min(gain, ushort.MaxValue - player.points);
 				}
 
 				SingletonMonoBehaviour<PointManager>.instance.Return(this);

@@ -56,7 +56,7 @@ namespace Common
 
 		protected abstract void Move();
 		public abstract void HandlePositionUpdate(PlayerUpdateData data);
-		public abstract void HandleCollision(CollisionData _collision);
+		public abstract void HandleCollision(CollisionData collisionData);
 		public abstract bool MouseDown();
 		public abstract bool MouseUp();
 

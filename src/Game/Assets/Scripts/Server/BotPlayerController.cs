@@ -22,9 +22,9 @@ namespace Server
         [SerializeField]
         private float _rotationSpeed = 5f;
         
-        private float _lastInput;
+        private float _nextInput;
         
-        private float _rotation;
+        private float _targetRotation;
 
         /// <inheritdoc />
         /// <summary>
@@ -39,17 +39,17 @@ namespace Server
                 return;
             }
 
-            _player.rotation = (byte) Mathf.MoveTowards(_player.rotation, _rotation, Mathf.Max(1f, Mathf.Abs(_rotation - _player.rotation) * Time.deltaTime * _rotationSpeed));
+            _player.rotation = (byte) Mathf.MoveTowards(_player.rotation, _targetRotation, Mathf.Max(1f, Mathf.Abs(_targetRotation - _player.rotation) * Time.deltaTime * _rotationSpeed));
 
             float now = Time.timeSinceLevelLoad;
-            if (now < _lastInput)
+            if (now < _nextInput)
             {
                 return;
             }
 
-            _lastInput = now + Random.Range(_minInputFrequency, _maxInputFrequency);
+            _nextInput = now + Random.Range(_minInputFrequency, _maxInputFrequency);
 
-            _rotation = Mathf.Min(255f, Random.Range(0f, 360f) * Constants.DegreeToRotation);
+            _targetRotation = Mathf.Min(255f, Random.Range(0f, 360f) * Constants.DegreeToRotation);
         }
 
         protected override void OnDeath()

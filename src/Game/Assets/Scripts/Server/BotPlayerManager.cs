@@ -18,7 +18,7 @@ namespace Server
         [SerializeField, Range(0.1f, 10f)]
         private float _spawnFrequency = 1f;
 
-        private float _lastSpawn;
+        private float _nextSpawn;
         
         private void OnEnable()
         {
@@ -35,7 +35,7 @@ namespace Server
         private void Update()
         {
             var now = Time.timeSinceLevelLoad;
-            if (now < _lastSpawn)
+            if (now < _nextSpawn)
             {
                 return;
             }
@@ -47,7 +47,7 @@ namespace Server
                 return;
             }
             
-            _lastSpawn = now + _spawnFrequency;
+            _nextSpawn = now + _spawnFrequency;
             
             Vector2 pos = StartPositionHelper.instance.GetStartPosition();
 

@@ -9,7 +9,7 @@ namespace Server
     /// </summary>
     public static class MessageHandler
     {
-        private static Dictionary<ConnectionInfo, List<ClientPackMessage>> _dict;
+        private static Dictionary<ConnectionInfo, List<ClientPackMessage>> _pendingPacks;
 
         private static Dictionary<ConnectionInfo, uint> _packIds;
 
@@ -24,7 +24,7 @@ namespace Server
             _server = server;
 
             var comparer = new ConnectionInfoComparer();
-            _dict = new Dictionary<ConnectionInfo, List<ClientPackMessage>>(_server.maxConnections, comparer);
+            _pendingPacks = new Dictionary<ConnectionInfo, List<ClientPackMessage>>(_server.maxConnections, comparer);
             _packIds = new Dictionary<ConnectionInfo, uint>(_server.maxConnections, comparer);
 
             _frequency = 1f / sendRate;
@@ -39,12 +39,12 @@ namespace Server
                 return;
             }
 
-            if (_dict.Count == 0)
+            if (_pendingPacks.Count == 0)
             {
                 return;
             }
 
-            Dictionary<ConnectionInfo, List<ClientPackMessage>>.Enumerator enumerator = _dict.GetEnumerator();
+            Dictionary<ConnectionInfo, List<ClientPackMessage>>.Enumerator enumerator = _pendingPacks.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 List<ClientPackMessage> list = enumerator.Current.Value;
@@ -227,16 +227,16 @@ namespace Server
             where TMessage : PackedDataMessage, IListMessage<TData>, new()
             where TData : struct
         {
-            if (!_dict.ContainsKey(connection))
+            if (!_pendingPacks.ContainsKey(connection))
             {
-                _dict.Add(connection, new List<ClientPackMessage>
+                _pendingPacks.Add(connection, new List<ClientPackMessage>
                 {
                     GetNewPack<TMessage, TData>(data, dataSize, messageType, unreliableSequenced)
                 });
                 return;
             }
 
-            List<ClientPackMessage> list = _dict[connection];
+            List<ClientPackMessage> list = _pendingPacks[connection];
 
             if (list.Count == 0)
             {
@@ -361,16 +361,16 @@ namespace Server
 
         public static void AddMessage(ConnectionInfo connection, PackedDataMessage message, bool unreliableSequenced)
         {
-            if (!_dict.ContainsKey(connection))
+            if (!_pendingPacks.ContainsKey(connection))
             {
-                _dict.Add(connection, new List<ClientPackMessage>
+                _pendingPacks.Add(connection, new List<ClientPackMessage>
                 {
                     GetNewPack(message, unreliableSequenced)
                 });
                 return;
             }
 
-            List<ClientPackMessage> list = _dict[connection];
+            List<ClientPackMessage> list = _pendingPacks[connection];
 
             if (list.Count == 0)
             {
@@ -435,7 +435,7 @@ namespace Server
 
         public static bool Remove(ConnectionInfo connection)
         {
-            List<ClientPackMessage> messages = _dict.GetValueOrDefault(connection);
+            List<ClientPackMessage> messages = _pendingPacks.GetValueOrDefault(connection);
             if (messages != null && messages.Count > 0)
             {
                 for (var i = messages.Count - 1; i >= 0; i--)
@@ -446,7 +446,7 @@ namespace Server
                 }
             }
 
-            var b1 = _dict.Remove(connection);
+            var b1 = _pendingPacks.Remove(connection);
             var b2 = _packIds.Remove(connection);
 
             return b1 && b2;

@@ -7,7 +7,7 @@ namespace Common
     {
         private ScoreboardItem[] _scoreboard;
         private HighScorer _highestScorer;
-        private float _lastSend;
+        private float _nextSend;
         private ServerController _server;
 
         private readonly PlayerPointsComparer _comparer = new PlayerPointsComparer();
@@ -34,10 +34,10 @@ namespace Common
         private void Update()
         {
             float now = Time.timeSinceLevelLoad;
-            if (now < _lastSend)
+            if (now < _nextSend)
                 return;
 
-            _lastSend = now + (1f / _sendRate);
+            _nextSend = now + (1f / _sendRate);
 
             var players = _server.players;
             var alivePlayers = ListBufferPool.GetBuffer<IPlayer>(players.Count);

@@ -29,11 +29,11 @@ namespace Server
             if (players.Count == 0)
                 return;
 
-            float lastTick = Time.timeSinceLevelLoad;
-            if (lastTick < _nextSend)
+            float now = Time.timeSinceLevelLoad;
+            if (now < _nextSend)
                 return;
 
-            _nextSend = lastTick + _sendFrequency;
+            _nextSend = now + _sendFrequency;
 
             _cells.SetAll(false);
             int cellsCount = _cells.Length;

@@ -11,7 +11,7 @@ namespace Server
 
         private readonly CollisionData _collision = new CollisionData();
 
-        private float _lastMoveSend;
+        private float _nextMoveSend;
         private bool _checkBounce;
         private float _startInvulnerability;
 
@@ -60,7 +60,7 @@ namespace Server
 
         protected virtual void OnEnable()
         {
-            _lastMoveSend = Time.timeSinceLevelLoad;
+            _nextMoveSend = Time.timeSinceLevelLoad;
             _startInvulnerability = Time.timeSinceLevelLoad + _startInvulnerabilityTime;
         }
 
@@ -87,7 +87,7 @@ namespace Server
         private void SendPlayerUpdate()
         {
             float now = Time.timeSinceLevelLoad;
-            if (now < _lastMoveSend)
+            if (now < _nextMoveSend)
                 return;
 
             if (!Constants.mapBounds.Contains(_player.position))
@@ -96,7 +96,7 @@ namespace Server
                 return;
             }
 
-            _lastMoveSend = now + (1.0f / _player.sendRate);
+            _nextMoveSend = now + (1.0f / _player.sendRate);
 
             MessageHandler.AddPlayerUpdate(_player);
         }

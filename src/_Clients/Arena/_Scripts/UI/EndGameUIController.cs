@@ -100,15 +100,15 @@ namespace Client
 		private string GetTimeTextString ()
 		{
 			TimeSpan t = TimeSpan.FromSeconds(Time.timeSinceLevelLoad - SingletonMonoBehaviour<ClientController>.instance.startPlayTime);
-			DateTime answer = new DateTime(t.Ticks);
-			string formatString = answer.ToString("mm:ss");
+			DateTime elapsed = new DateTime(t.Ticks);
+			string timeText = elapsed.ToString("mm:ss");
 
 			if (t.TotalMinutes >= 60d)
 			{
-				formatString = answer.ToString("HH:mm:ss");
+				timeText = elapsed.ToString("HH:mm:ss");
 			}
 
-			return formatString;
+			return timeText;
 		}
 
 		private void OnSocialMediaShare (SocialMedia media)

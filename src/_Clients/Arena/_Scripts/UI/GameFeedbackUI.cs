@@ -123,8 +123,8 @@ namespace Client
 
 				if(_queue.Count > 0)
 				{
-					UIGameObject go = _queue.Dequeue();
-					ShowText(go.type, go.parameter);
+					UIGameObject next = _queue.Dequeue();
+					ShowText(next.type, next.parameter);
 				}
 			}
 		}

@@ -80,8 +80,8 @@ namespace Client
 						continue;
 					}
 
-					bool vacant = (cells & (1 << j)) > 0;
-					Color cellColor = vacant ? _occupiedCellColor : _vacantCellColor;
+					bool occupied = (cells & (1 << j)) > 0;
+					Color cellColor = occupied ? _occupiedCellColor : _vacantCellColor;
 					_miniMap.SetPixel(squareX, squareY, cellColor);
 				}
 			}

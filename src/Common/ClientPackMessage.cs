@@ -52,8 +52,7 @@ namespace Common
                 return true;
             }
 
-            var count = messages.Count;
-            if ( count >= byte.MaxValue )
+            if ( messages.Count >= byte.MaxValue )
             {
                 return false;
             }

@@ -41,8 +41,7 @@ namespace Common
 			int length = _xpLookup.Length;
 			for (byte i = 0; i < length; i++)
 			{
-				var xp = _xpLookup[i];
-				if (xp > points)
+				if (_xpLookup[i] > points)
 				{
 					returnLevel = i;
 					break;

@@ -286,8 +286,7 @@ namespace Server
 
             //Send all of the currently active powers on the server to the new player that is connecting, this will ensure that
             // the client is always up to date with what powers are active that are unconsumed.
-            var powers = PowerManager.instance.powers;
-            foreach (var duple in powers)
+            foreach (var duple in PowerManager.instance.powers)
             {
                 var powerComponent = duple.Value;
                 if (powerComponent.power.lifeLeft <= Time.deltaTime)

@@ -92,8 +92,7 @@ namespace Server
 
             //get the current points within the view stored on the server
             var viewRect = _player.viewRect;
-            var prediction = PointManager.instance;
-            var points = prediction.points;
+            var points = PointManager.instance.points;
             var count = points.Count;
             for (var i = 0; i < count; i++)
             {

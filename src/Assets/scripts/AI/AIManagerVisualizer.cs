@@ -145,7 +145,7 @@ namespace Server.AI
 				{
 					var posScore = positions[j];
 					var pos = posScore.position;
-					var score = (float)posScore.score;
+					var score = posScore.score;
 					var deltaScore = score - minScore;
 
 					Gizmos.color = GetColor(deltaScore, scoreRange);

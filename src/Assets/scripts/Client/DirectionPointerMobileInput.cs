@@ -50,7 +50,6 @@ namespace Client
 						return;
 					}
 
-					var dpRect = hud.directionPointer.rectTransform;
 					var pt = _player.transform;
 					var delta = pos - _firstTouchPos;
 					var mag = delta.magnitude;

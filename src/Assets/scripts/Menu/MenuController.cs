@@ -83,8 +83,7 @@ namespace Client.Menu
             _pressedPlay = false;
 
             // set initial server and port
-            var serverOptions = Common.Constants.serverOptions;
-            ServerAddress serverAddress = serverOptions[0];
+            ServerAddress serverAddress = Common.Constants.serverOptions[0];
             _serverIp = serverAddress.serverIp;
             _serverPort = serverAddress.serverPort;
 

@@ -86,8 +86,7 @@ namespace Client.Menu
 
                 if(OptionsHelper.HasSetSkinType())
                 {
-                    Common.SkinType skin = OptionsHelper.GetSkinType();
-                    _skinIndex = System.Array.IndexOf(_skinTypes, skin);
+                    _skinIndex = System.Array.IndexOf(_skinTypes, OptionsHelper.GetSkinType());
                     SetSkinType();
                 }
 

@@ -34,8 +34,7 @@ namespace Server
         {  
             try
             {
-                var timeUntilRestart = TimeUntilRestart();
-                Thread.Sleep(timeUntilRestart);
+                Thread.Sleep(TimeUntilRestart());
 
                 string command = "screen -S restart -p 0 -X stuff 'sudo reboot\n'";
                 

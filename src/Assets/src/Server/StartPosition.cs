@@ -14,8 +14,7 @@ namespace Server
         public Vector2 GetStartPosition()
         {
             var players = ServerController.instance.players;
-            int playerCount = players.Count;
-            if (playerCount < _minimumPlayersForAnyCheck)
+            if (players.Count < _minimumPlayersForAnyCheck)
             {
                 return Constants.mapCenter;
             }

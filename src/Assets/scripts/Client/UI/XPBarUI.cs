@@ -35,10 +35,9 @@ namespace Client
             int requiredXP = nextXP - XPUtils.GetXP( _player.level );
             float deltaXP = nextXP - _player.points;
 
-            float fillAmount = 1f - ( deltaXP / requiredXP ),
-                    targetWidth = _parent.rect.width * fillAmount;
+            float fillAmount = 1f - ( deltaXP / requiredXP );
 
-            _targetWidth = targetWidth;
+            _targetWidth = _parent.rect.width * fillAmount;
 
             _xpText.text = _player.points + " xp (" + nextXP + " xp Next Speed)";
         }

@@ -22,8 +22,7 @@ namespace Common
 
 		public void SetLifeLeft(float lifeLeft)
 		{
-			var startTime = Time.timeSinceLevelLoad - (_power.duration - lifeLeft);
-			_power.startTime = startTime;
+			_power.startTime = Time.timeSinceLevelLoad - (_power.duration - lifeLeft);
 		}
 
 		public void OnPickUp(IPlayer player)

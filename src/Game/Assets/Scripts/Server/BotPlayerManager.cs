@@ -40,9 +40,7 @@ namespace Server
                 return;
             }
             
-            var botCount = _server.players.Count;
-            
-            if (botCount >= _minBotPlayers)
+            if (_server.players.Count >= _minBotPlayers)
             {
                 return;
             }

@@ -37,12 +37,11 @@ namespace Server
 
             _nextCheck = now + _checkFrequency;
 
-            Dictionary<ConnectionInfo, byte> playerLookup = ConnectionHandler.players;
-            var enumerator = playerLookup.GetEnumerator();
+            var enumerator = ConnectionHandler.players.GetEnumerator();
             while (enumerator.MoveNext())
             {
                 ConnectionInfo connInfo = enumerator.Current.Key;
-                var playerId = (byte) ConnectionHandler.GetPlayerId(connInfo.socketId, connInfo.connectionId);
+                var playerId = ConnectionHandler.GetPlayerId(connInfo.socketId, connInfo.connectionId);
 
                 IPlayer player;
                 if (!TryGetPlayer(playerId, connInfo, out player))

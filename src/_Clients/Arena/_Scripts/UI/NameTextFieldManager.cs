@@ -51,9 +51,7 @@ namespace Client
 
 			if (!showNames)
 			{
-				int n = _currentNameFields.Count;
-
-				for(int i = n - 1; i >= 0; i--)
+				for(int i = _currentNameFields.Count - 1; i >= 0; i--)
 				{
 					_currentNameFields[i].Deactivate();
 				}

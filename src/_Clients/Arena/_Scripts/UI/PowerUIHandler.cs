@@ -27,8 +27,7 @@ namespace Client
 
 		public void IncreaseStack ()
 		{
-			int newValue = ++_stackValue;
-			stack.text = newValue.ToString();
+			stack.text = (++_stackValue).ToString();
 		}
 
 		public void SetActive (bool active)

@@ -34,9 +34,7 @@ namespace Server.AI
             var distance = (playerPos - pointPos).magnitude;
             distance *= _factor;
 
-            float score = Mathf.Max(0, _maxScore - distance);
-
-            return score;
+            return Mathf.Max(0, _maxScore - distance);
         }
     }
 }

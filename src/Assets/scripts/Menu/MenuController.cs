@@ -117,12 +117,12 @@ namespace Client.Menu
             {
                 _mobileReferences.mobileInputToggle.isOn = true;
 
-                OptionsHelper.SetMobileInputModel(0);
+                OptionsHelper.SetMobileInputModel((int)MobileInputType.DirectionPointer);
             }
 
             _mobileReferences.mobileInputToggle.AddOnValueChangedListener(enabled =>
             {
-                OptionsHelper.SetMobileInputModel(enabled ? 0 : 1);
+                OptionsHelper.SetMobileInputModel((int)(enabled ? MobileInputType.DirectionPointer : MobileInputType.Touch));
             });
 
             _mobileReferences.optionsButton.AddOnClickListener(() =>

@@ -51,7 +51,7 @@ namespace Common
 				if (player.points + points < ushort.MaxValue)
 				{
 					// Ratio per player level: The higher level the player, the fewer the point gain.
-					var gain = (ushort)Mathf.CeilToInt((1f - player.points / (float)ushort.MaxValue) * points);
+					var gain = (ushort)Mathf.CeilToInt((1f - player.points / Constants.floatingUshortMax) * points);
 
 					if(player.isBot)
 					{

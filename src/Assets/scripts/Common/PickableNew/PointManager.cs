@@ -21,7 +21,7 @@ namespace Common
 			for (var i = 0; i < pointSetup.Length; i++)
 			{
 				var pointDesc = pointSetup[i];
-				_pools.Add(pointDesc.pointType, new PointPool(pointDesc.prefab, gameObject, (int)pointDesc.pointType == 0 ? _maxStartPoints : _initialDeathPointsInstanceCount));
+				_pools.Add(pointDesc.pointType, new PointPool(pointDesc.prefab, gameObject, pointDesc.pointType == PointType.Basic ? _maxStartPoints : _initialDeathPointsInstanceCount));
 			}
 			_points = new List<IPoint>(_maxStartPoints);
 		}

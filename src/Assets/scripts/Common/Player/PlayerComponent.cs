@@ -225,7 +225,7 @@ namespace Common
 
 			if (_powers.spinning)
 			{
-				_rotation += 15;
+				_rotation += PlayerPowers.spinningSpeed;
 			}
 		}
 

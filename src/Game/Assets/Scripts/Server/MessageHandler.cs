@@ -100,13 +100,13 @@ namespace Server
         {
             ConnectionInfo connection = ConnectionHandler.GetConnectionInfo(disconnecterPlayerId);
 
-            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecterPlayerId, 1, MessageType.PlayerDisconnectPack, false,
+            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecterPlayerId, PlayerDisconnectPackMessage.bytesPerPlayer, MessageType.PlayerDisconnectPack, false,
                 connection);
         }
 
         public static void AddBotDisconnect(IPlayer disconnecter)
         {
-            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecter.playerId, 1, MessageType.PlayerDisconnectPack, false);
+            AddToAllData<PlayerDisconnectPackMessage, byte>(disconnecter.playerId, PlayerDisconnectPackMessage.bytesPerPlayer, MessageType.PlayerDisconnectPack, false);
         }
 
         public static void AddToAllPowerUpdate(PowerComponent power)
@@ -118,7 +118,7 @@ namespace Server
                 lifeLeft = power.power.lifeLeft
             };
 
-            AddToAllData<PowerUpdateMessage, PowerData>(data, 7, MessageType.PowerUpdate, false);
+            AddToAllData<PowerUpdateMessage, PowerData>(data, PowerUpdateMessage.bytesPerPower, MessageType.PowerUpdate, false);
         }
 
         public static void AddPowerUpdate(byte receiverPlayerId, PowerComponent power)
@@ -130,7 +130,7 @@ namespace Server
                 lifeLeft = power.power.lifeLeft
             };
 
-            AddData<PowerUpdateMessage, PowerData>(receiverPlayerId, data, 7, MessageType.PowerUpdate, false);
+            AddData<PowerUpdateMessage, PowerData>(receiverPlayerId, data, PowerUpdateMessage.bytesPerPower, MessageType.PowerUpdate, false);
         }
 
         public static void AddPointUpdate(byte receiverPlayerId, IPoint point)
@@ -141,7 +141,7 @@ namespace Server
                 position = point.position
             };
 
-            AddData<PointUpdateMessage, PointData>(receiverPlayerId, data, 5, MessageType.PointUpdate, false);
+            AddData<PointUpdateMessage, PointData>(receiverPlayerId, data, PointUpdateMessage.bytesPerPoint, MessageType.PointUpdate, false);
         }
 
         public static void AddPlayerUpdate(IPlayer playerUpdated)
@@ -179,7 +179,7 @@ namespace Server
         private static void AddPlayerUpdate(byte receiverPlayerId, PlayerUpdateData data)
         {
             AddData<PlayerUpdateMessage, PlayerUpdateData>(
-                receiverPlayerId, data, 16, MessageType.PlayerUpdate, true);
+                receiverPlayerId, data, PlayerUpdateMessage.playerByteSize, MessageType.PlayerUpdate, true);
         }
 
         private static void AddToAllData<TMessage, TData>(TData data, int dataSize, MessageType messageType, bool unreliableSequenced,

@@ -1,7 +1,0 @@
-namespace Client
-{
-    public interface IOptionsUpdateListener
-    {
-        void OnOptionsUpdate();
-    }
-}

@@ -1,4 +1,4 @@
-// Client jobs 6-10 (issue 6): the host's client scenes in-process, played through device commands against the
+// The client in play: the host's client scenes in-process, played through device commands against the
 // host's server program in a process of its own.
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Server jobs 1-6 through the host's server scene, driven by peers over loopback.
+    // The server's jobs through the host's server scene, driven by peers over loopback.
     public sealed class ServerJobTests : GameTest
     {
         static ServerController Server => ServerController.instance;

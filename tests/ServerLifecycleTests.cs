@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 3, server jobs 7-11: scoreboard and minimap, random bots, leaving, shutdown, restarter.</summary>
+    /// <summary>The server's scoreboard and minimap, random bots, leaving, shutdown, restarter.</summary>
     public sealed class ServerLifecycleTests : GameTest
     {
         static IPlayer Player(byte id) => ServerController.instance.GetPlayer(id);

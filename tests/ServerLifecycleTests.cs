@@ -104,7 +104,7 @@ namespace Tests
         {
             StartServer();
             AIManager.instance.Set("_botCount", 0);
-            // as on a server just started, no connect message is pooled: the bots' reuse the spring-dash watcher's
+            // as on a server just started, no connect message is pooled, so the bots' messages are not the spring-dash watcher's reused
             ((IDictionary<Type, Queue<DataMessage>>)typeof(MessagePool).GetField("_messages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Remove(typeof(PlayerConnectMessage));
             var peer = new Peer();
             Assert.True(StepUntil(() => { peer.Poll(); return peer.connected; }));
